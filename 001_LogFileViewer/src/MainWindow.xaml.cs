@@ -19,6 +19,7 @@ using DRADANIX.Common;
 using DRADANIX.DebugLogging;
 using DRADANIX.ParameterModels.Models;
 using DRADANIX.Licensing;
+using License = DRADANIX.Licensing.License;
 using LogFileViewer.Properties;
 using DRADANIX.Licensing.Implementation;
 using OxyPlot.Axes;
@@ -321,8 +322,9 @@ namespace LogFileViewer
             if (Tool != null && Tool.CurrentSelection != null)
               logPath = Tool.CurrentSelection.DirectoryName.Value;
           Log.AddEntry("Main Window", "Loading log files from {0}", logPath);
-          SystemLogs = new SystemLogs(Dispatcher, 0, logPath);
-          ProcessLogs = new ProcessLogs(Dispatcher, 1, logPath);
+          string toolName = (Tool != null && Tool.CurrentSelection != null) ? Tool.CurrentSelection.ToolName.Value : string.Empty;
+          SystemLogs = new SystemLogs(Dispatcher, 0, logPath, toolName, DateTime.Now, DateTime.Now, findLatest: true);
+          ProcessLogs = new ProcessLogs(Dispatcher, 1, logPath, toolName, DateTime.Now, DateTime.Now, findLatest: true);
           TransferLogs = new TransferLog(Dispatcher, DateTime.Now, DateTime.Now, logPath);
           if (TransferLogs.AnyRecords()) TransferLogVisibility.Value = Visibility.Visible;
 

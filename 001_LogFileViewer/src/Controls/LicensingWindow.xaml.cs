@@ -1,6 +1,7 @@
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 using Microsoft.Win32;
 using DRADANIX.Licensing;
+using License = DRADANIX.Licensing.License;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using OxyPlot.Axes;
-using LogFileViewer.Models.Plotting;
 using LogFileViewer.Models;
 using Xceed.Wpf.Toolkit;
 using Telerik.Windows.Controls;

@@ -143,6 +143,38 @@ namespace LogFileViewer.Controls
             }
         }
 
+        /// <summary>
+        /// The view's handlers move from the old run to the new one, so only the run shown drives
+        /// the view.
+        /// </summary>
+        private static void OnLogPropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
+        {
+            var view = sender as ProcessView;
+            if (view == null) return;
+
+            var old = e.OldValue as ProcessRun;
+            if (old != null)
+            {
+                old.DataLoadStarted -= view.DataLoadStarted;
+                old.DataLoaded -= view.DataLoaded;
+                old.RowSelected -= view.RowSelected;
+                old.BeforeDataUpdate -= view.BeforeDataUpdate;
+                old.AfterDataUpdate -= view.AfterDataUpdate;
+                old.Rows.CollectionChanged -= view.LogPropertyChanged;
+            }
+
+            var run = e.NewValue as ProcessRun;
+            if (run != null)
+            {
+                run.DataLoadStarted += view.DataLoadStarted;
+                run.DataLoaded += view.DataLoaded;
+                run.RowSelected += view.RowSelected;
+                run.BeforeDataUpdate += view.BeforeDataUpdate;
+                run.AfterDataUpdate += view.AfterDataUpdate;
+                run.Rows.CollectionChanged += view.LogPropertyChanged;
+            }
+        }
+
         #endregion
 
         #region Data Binding Management

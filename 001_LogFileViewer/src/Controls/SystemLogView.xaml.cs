@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Telerik.Windows.Controls.Cells;
 using Telerik.Windows.Controls;
-using LogFileViewer.Helper_Classes;
 using LogFileViewer.Models;
 
 

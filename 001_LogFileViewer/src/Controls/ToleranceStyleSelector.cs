@@ -10,7 +10,6 @@ using Telerik.Windows.Controls.GridView;
 
 using DRADANIX.DebugLogging;
 
-using EDWindows = DRADANIX.Common.EngineeringData.Storage.Windows;
 using DRADANIX.ParameterModels;
 using DRADANIX.ParameterModels.Models;
 

@@ -9,12 +9,6 @@ using OxyPlot.Axes;
 namespace LogFileViewer.Models
 {
     // http://oxyplot.codeplex.com/discussions/437179
-    public interface ExtAxisInterface
-    {
-        bool Sync { get; set; }
-        bool FixedAtZero { get; set; }
-    }
-
     public class ExtLinearAxis : LinearAxis, INotifyPropertyChanged, ExtAxisInterface
     {
         bool _sync;

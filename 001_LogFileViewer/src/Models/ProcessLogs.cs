@@ -15,6 +15,7 @@ using Microsoft.Win32;
 using System.Windows;
 using LogFileViewer.Properties;
 using System.Data.Entity;
+using DRADANIX.DebugLogging;
 
 #endregion
 
@@ -671,7 +672,7 @@ using System.Data.Entity;
             UseCache = new BooleanParameterModel(true, false);
 
             // Setup the associated system logs
-            AssociatedSystemLogs = new SystemLogs(dispatcher, instanceId, logDir, uniqueID, true, false);
+            AssociatedSystemLogs = new SystemLogs(dispatcher, instanceId, logDir, uniqueID, start, end, true, false);
             // The linked system logs only show blue, yellow and red alerts.
             AssociatedSystemLogs.Filters.SetFilters(SystemLogEntry.LogEntryType.BlueAlert, SystemLogEntry.LogEntryType.YellowAlert, SystemLogEntry.LogEntryType.RedAlert);
 

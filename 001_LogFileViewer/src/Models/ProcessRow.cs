@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using DRADANIX.ProcessParameters;
-using DRADANIX.ProcessParameters.Enums;
 
 namespace LogFileViewer.Models
 {

@@ -1,0 +1,64 @@
+using System.Windows;
+using System.Windows.Controls;
+using LogFileViewer.Models;
+
+namespace LogFileViewer.Controls
+{
+    /// <summary>
+    /// Adds, renames, re-points and removes the saved tool entries. The fixed command-line entry
+    /// is shown but cannot be changed.
+    /// </summary>
+    public partial class ToolEntryEditor : Window
+    {
+        private readonly ToolSelector _tools;
+
+        public ToolEntryEditor(ToolSelector tools)
+        {
+            _tools = tools;
+            DataContext = tools;
+            InitializeComponent();
+        }
+
+        private ToolEntry Selected
+        {
+            get { return ToolList.SelectedItem as ToolEntry; }
+        }
+
+        private void ToolList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (Selected == null) return;
+            ToolNameEntry.Text = Selected.ToolName.Value;
+            DirectoryEntry.Text = Selected.DirectoryName.Value;
+        }
+
+        private void AddButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (string.IsNullOrWhiteSpace(ToolNameEntry.Text)) return;
+            _tools.Add(ToolNameEntry.Text, DirectoryEntry.Text);
+        }
+
+        /// <summary>
+        /// Returns false, after telling the user, when the selected entry may not be changed.
+        /// </summary>
+        private bool CanChangeSelected()
+        {
+            if (Selected == null) return false;
+            if (!Selected.Editable.Value)
+            {
+                MessageBox.Show(Properties.Resources.ReadOnlyEntryMessage);
+                return false;
+            }
+            return true;
+        }
+
+        private void UpdateButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (CanChangeSelected()) _tools.Update(Selected, ToolNameEntry.Text, DirectoryEntry.Text);
+        }
+
+        private void RemoveButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (CanChangeSelected()) _tools.Remove(Selected);
+        }
+    }
+}

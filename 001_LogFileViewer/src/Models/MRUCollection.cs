@@ -1,0 +1,57 @@
+using System;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+
+namespace LogFileViewer.Models
+{
+    /// <summary>
+    /// Most recently used strings, newest first, at most Capacity of them. Load and Save take a
+    /// bare file name in the per-user settings folder, one entry a line.
+    /// </summary>
+    public class MRUCollection : ObservableCollection<string>
+    {
+        public int Capacity { get; private set; }
+
+        public MRUCollection(int capacity)
+        {
+            Capacity = capacity;
+        }
+
+        /// <summary>
+        /// Puts the item first. An item already in the list is moved rather than repeated, and the
+        /// oldest items beyond Capacity are dropped. Null and empty items are not kept.
+        /// </summary>
+        public new void Add(string item)
+        {
+            if (string.IsNullOrEmpty(item)) return;
+
+            int index = IndexOf(item);
+            if (index > 0) Move(index, 0);
+            else if (index < 0) Insert(0, item);
+
+            while (Count > Capacity) RemoveAt(Count - 1);
+        }
+
+        /// <summary>
+        /// Replaces the entries with those stored in the file. A missing file leaves the list
+        /// empty.
+        /// </summary>
+        public void Load(string fileName)
+        {
+            Clear();
+            string path = SerialiserFactory.GetUserFilename(fileName);
+            if (!File.Exists(path)) return;
+
+            foreach (string line in File.ReadAllLines(path).Where(l => l.Length > 0).Take(Capacity))
+                if (!Contains(line)) base.Add(line);
+        }
+
+        public void Save(string fileName)
+        {
+            string path = SerialiserFactory.GetUserFilename(fileName);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllLines(path, this);
+        }
+    }
+}
