@@ -1,6 +1,5 @@
-// Stand-in for Telerik UI for WPF (Telerik.Windows.Data and Telerik.Windows.Controls.Data.DataFilter):
-// the filter model that RadDataFilter exposes, and the RadDataFilter control. No filter editor is
-// drawn; the model starts as an empty composite filter.
+// Stand-in for Telerik UI for WPF (Telerik.Windows.Data, Telerik.Windows.Controls.Data.DataFilter):
+// the filter model and the RadDataFilter control holding it. No filter editor is drawn.
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Windows;

@@ -1,6 +1,5 @@
 // Stand-in for Telerik UI for WPF (Telerik.Windows.Controls): grid columns and their collection.
-// Each column owns a WPF DataGridTextColumn that the grid shows; header, width, visibility and
-// display index are kept there.
+// Each column keeps its header, width, visibility and display index in a WPF DataGridTextColumn.
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;

@@ -1,6 +1,5 @@
 // Stand-in for Telerik UI for WPF (Telerik.Windows.Controls.GridView): the grid base, its cells,
-// scroll viewer and event arguments. The grid is a WPF DataGrid; each Telerik column is shown
-// through a WPF DataGrid column that it owns.
+// scroll viewer and event arguments.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -20,8 +19,8 @@ using System.Windows.Threading;
 namespace Telerik.Windows.Controls.GridView
 {
     /// <summary>
-    /// Common base of RadGridView and RadTreeListView. Columns holds Telerik columns; the grid
-    /// shows each through the DataGrid column it owns.
+    /// Base of RadGridView and RadTreeListView: a WPF DataGrid showing each Telerik column of
+    /// Columns through the DataGrid column that column owns.
     /// </summary>
     public class GridViewDataControl : DataGrid
     {

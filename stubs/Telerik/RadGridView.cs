@@ -39,6 +39,12 @@ namespace Telerik.Windows.Controls
         private IEnumerable _roots;
         private bool _rebuildQueued;
 
+        static RadTreeListView()
+        {
+            SelectedItemProperty.OverrideMetadata(typeof(RadTreeListView),
+                new FrameworkPropertyMetadata(null, null, (d, value) => ((RadTreeListView)d).Reveal(value)));
+        }
+
         public RadTreeListView()
         {
             LoadingRow += (s, e) => e.Row.Header = Glyph(e.Row.Item);
@@ -82,6 +88,26 @@ namespace Telerik.Windows.Controls
             Rebuild();
             SetCurrentValue(ItemsSourceProperty, _rows);
             DataLoaded?.Invoke(this, EventArgs.Empty);
+        }
+
+        // An item about to be selected is shown first, by expanding the items above it; an item
+        // found nowhere in the tree is refused, as by any selector.
+        private object Reveal(object item)
+        {
+            if (item != null && !_levels.ContainsKey(item) && ExpandPathTo(item, _roots, 0)) Rebuild();
+            return item == null || _levels.ContainsKey(item) ? item : DependencyProperty.UnsetValue;
+        }
+
+        private bool ExpandPathTo(object target, IEnumerable items, int level)
+        {
+            foreach (var item in items ?? new object[0])
+            {
+                if (Equals(item, target)) return true;
+                if (!ExpandPathTo(target, Children(item, level), level + 1)) continue;
+                _expanded.Add(item);
+                return true;
+            }
+            return false;
         }
 
         // The item's children, or null when it has none.
