@@ -118,7 +118,10 @@ namespace LogFileViewer.Controls
                 foreach (var series in Plotter.Model.Series.OfType<LineSeries>())
                     Fill(series);
                 foreach (var parameter in Plotter.Model.Annotations.Select(a => a.Tag as ProcessParameter).Where(p => p != null).Distinct().ToList())
-                    Annotate(parameter);
+                {
+                    Remove(parameter);
+                    Annotate(Current(parameter));
+                }
                 Redraw();
             }));
         }
@@ -130,12 +133,12 @@ namespace LogFileViewer.Controls
         /// </summary>
         private void Plot(ProcessParameter parameter, PlotRequest.GraphSelection selection)
         {
+            Remove(parameter);
             if (parameter.TextField)
             {
                 Annotate(parameter);
                 return;
             }
-            Remove(parameter);
 
             var axis = selection.Axis ? "Right" : "Left";
             var types = new List<string>();
@@ -173,7 +176,6 @@ namespace LogFileViewer.Controls
 
         private void Annotate(ProcessParameter parameter)
         {
-            Remove(parameter);
             string last = null;
             foreach (var point in Values(parameter))
             {
@@ -207,6 +209,8 @@ namespace LogFileViewer.Controls
             if (parameter == null || Log == null) return;
 
             var line = series as ExtLineSeries;
+            parameter = Current(parameter);
+            if (line != null) line.Parameter = parameter; else series.Tag = parameter;
             var type = series.Title.Substring(series.Title.LastIndexOf(',') + 1);
             var points = Values(parameter).Where(v => !double.IsNaN(v.Item2)).ToList();
             float upper = parameter.Tolerance.UpperBand.Value, lower = parameter.Tolerance.LowerBand.Value;
@@ -237,6 +241,14 @@ namespace LogFileViewer.Controls
                         break;
                 }
             }
+        }
+
+        /// <summary>
+        /// Each load makes new parameters, so a plot follows the parameter of the same name.
+        /// </summary>
+        private ProcessParameter Current(ProcessParameter parameter)
+        {
+            return Log.Parameters.GetParameter(parameter.Field.Name) ?? parameter;
         }
 
         /// <summary>

@@ -76,6 +76,18 @@ namespace LogFileViewer.Controls
             }
         }
 
+        public static readonly DependencyProperty RecentSelectionFilesProperty
+            = DependencyProperty.Register("RecentSelectionFiles", typeof(MRUCollection), typeof(ProcessView));
+
+        /// <summary>
+        /// The recent parameter selection files offered by the Load Traces button.
+        /// </summary>
+        public MRUCollection RecentSelectionFiles
+        {
+            get { return (MRUCollection)GetValue(RecentSelectionFilesProperty); }
+            set { SetValue(RecentSelectionFilesProperty, value); }
+        }
+
         public ProcessView()
         {
             InitializeComponent();

@@ -33,6 +33,7 @@ namespace LogFileViewer.Models
             StepName = toCopy.StepName;
             _stepNumber = toCopy._stepNumber;
             _stepSeconds = toCopy._stepSeconds;
+            _md5AsString = toCopy.MD5;
         }
 
         /// <summary>

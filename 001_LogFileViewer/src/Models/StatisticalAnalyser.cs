@@ -216,6 +216,7 @@ namespace LogFileViewer.Models
                           select new { Step = s, Recipe = r };
             if (task.MatchRecipe)
                 matches = matches.Where(m => m.Recipe.Text == recipe);
+            // A task without a MatchStepName setting matches the step name too.
             if (task.MatchStepName != false)
                 matches = matches.Where(m => m.Step.Text == step);
             if (task.MatchMD5)

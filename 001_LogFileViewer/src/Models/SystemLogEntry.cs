@@ -35,7 +35,7 @@ namespace LogFileViewer.Models
 		}
 		/// <summary>
 		/// Fixed-position record: index 4 is the type code, 5 the chamber, 6–10 the seconds after
-		/// startDate, and 11 onward the text with '_' as spaces. For example, "xxxxa30120Door_open"
+		/// startDate, and 11 onward the text with '_' as spaces. For example, "xxxxa300120Door_open"
 		/// gives Access, chamber 3, startDate+120 s and "Door open".
 		/// </summary>
 		public SystemLogEntry(DateTime startDate, string data)
