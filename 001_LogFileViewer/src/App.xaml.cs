@@ -21,6 +21,8 @@ namespace LogFileViewer
         /// </summary>
         private void Application_Startup(object sender, StartupEventArgs e)
         {
+            // The trace listener in App.config writes here, but does not create the folder.
+            Directory.CreateDirectory(@"C:\Dorlezo\LogViewer logfiles");
             string filename = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "CaldeTia", "Log Viewer", "license.lic");
             License license = License.New().Create();
 

@@ -45,8 +45,11 @@ namespace LogFileViewer.Models
 
         public ProcessParameter Parameter { get; set; }
 
-        public double UpperBand { get; set; }
-        public double LowerBand { get; set; }
+        /// <summary>
+        /// The tolerance band of the plotted parameter, 0 without a parameter.
+        /// </summary>
+        public double UpperBand { get { return Parameter != null ? Parameter.Tolerance.UpperBand.Value : 0; } }
+        public double LowerBand { get { return Parameter != null ? Parameter.Tolerance.LowerBand.Value : 0; } }
 
         private void UpdateTrackerFormat()
         {

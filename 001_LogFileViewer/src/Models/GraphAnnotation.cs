@@ -1,19 +1,10 @@
-using System;
-
 namespace LogFileViewer.Models
 {
     /// <summary>
-    /// A text marked on the graphs at a time of the run, e.g. the new value of a text parameter.
+    /// A note attached to a plotted parameter. Runs hand their list of these to the graphs along
+    /// with each plotted parameter; the graphs draw text parameters as line annotations.
     /// </summary>
     public class GraphAnnotation
     {
-        public DateTime Time { get; private set; }
-        public string Text { get; private set; }
-
-        public GraphAnnotation(DateTime time, string text)
-        {
-            Time = time;
-            Text = text;
-        }
     }
 }

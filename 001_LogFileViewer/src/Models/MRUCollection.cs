@@ -6,21 +6,21 @@ using System.Linq;
 namespace LogFileViewer.Models
 {
     /// <summary>
-    /// Most recently used strings, newest first, at most Capacity of them. Load and Save take a
+    /// Most recently used strings, newest first, at most the capacity given. Load and Save take a
     /// bare file name in the per-user settings folder, one entry a line.
     /// </summary>
     public class MRUCollection : ObservableCollection<string>
     {
-        public int Capacity { get; private set; }
+        private readonly int _capacity;
 
         public MRUCollection(int capacity)
         {
-            Capacity = capacity;
+            _capacity = capacity;
         }
 
         /// <summary>
         /// Puts the item first. An item already in the list is moved rather than repeated, and the
-        /// oldest items beyond Capacity are dropped. Null and empty items are not kept.
+        /// oldest items beyond the capacity are dropped. Null and empty items are not kept.
         /// </summary>
         public new void Add(string item)
         {
@@ -30,7 +30,7 @@ namespace LogFileViewer.Models
             if (index > 0) Move(index, 0);
             else if (index < 0) Insert(0, item);
 
-            while (Count > Capacity) RemoveAt(Count - 1);
+            while (Count > _capacity) RemoveAt(Count - 1);
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace LogFileViewer.Models
             string path = SerialiserFactory.GetUserFilename(fileName);
             if (!File.Exists(path)) return;
 
-            foreach (string line in File.ReadAllLines(path).Where(l => l.Length > 0).Take(Capacity))
+            foreach (string line in File.ReadAllLines(path).Where(l => l.Length > 0).Take(_capacity))
                 if (!Contains(line)) base.Add(line);
         }
 

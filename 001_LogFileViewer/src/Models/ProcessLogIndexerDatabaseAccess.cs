@@ -127,6 +127,8 @@ CREATE TABLE IF NOT EXISTS [InstanceAlarms] (
                 connection.Open();
                 using (var command = new SQLiteCommand(Schema, connection))
                     command.ExecuteNonQuery();
+                // Handed over closed, because ProcessLogs opens the context's connection itself.
+                connection.Close();
                 return connection;
             }
             catch
