@@ -88,10 +88,11 @@ namespace LogFileViewer.Controls
 
         /// <summary>
         /// The run raises its events on the loading thread, so the work is moved to the UI thread.
+        /// The loading thread waits for it, so the plot reads the data of the load that asked.
         /// </summary>
         private void PlotRequested(object sender, PlotRequest request)
         {
-            Dispatcher.BeginInvoke(new Action(() =>
+            Dispatcher.Invoke(new Action(() =>
             {
                 var parameter = Log.Parameters.GetParameter(request.Parameter);
                 if (parameter == null) return;
@@ -111,10 +112,14 @@ namespace LogFileViewer.Controls
             }));
         }
 
+        /// <summary>
+        /// A load of several runs keeps the traces of the runs before it.
+        /// </summary>
         private void DataChanged(object sender, EventArgs e)
         {
-            Dispatcher.BeginInvoke(new Action(() =>
+            Dispatcher.Invoke(new Action(() =>
             {
+                if (Log.MultiRun) return;
                 foreach (var series in Plotter.Model.Series.OfType<LineSeries>())
                     Fill(series);
                 foreach (var parameter in Plotter.Model.Annotations.Select(a => a.Tag as ProcessParameter).Where(p => p != null).Distinct().ToList())

@@ -69,7 +69,8 @@ namespace LogFileViewer.Models
             Parameters = new ProcessParameterList();
             IsBusy = new BooleanParameterModel(false);
             ActiveParameter = new BaseParameterModel<ProcessParameter>();
-            SelectedParameter = new IntParameterModel(0);
+            // A list box shows -1 while its items are replaced; the index stays on a parameter.
+            SelectedParameter = new IntParameterModel(0) { Min = 0 };
             SelectedParameter.ValueChanged += (sender, e) => UpdateActiveParameter();
             LoadParameterGraphSelection = new RelayCommand("Load Parameter Graph Selection", o =>
             {
@@ -139,6 +140,11 @@ namespace LogFileViewer.Models
         public ProcessLogEntry Recipe { get; private set; }
         public LoadRecord LoadRecord { get; private set; }
         public bool MultiStepLoad { get; private set; }
+        /// <summary>
+        /// The last load was one of several runs shown together, so the graphs keep the traces
+        /// of the earlier runs.
+        /// </summary>
+        public bool MultiRun { get; private set; }
 
         /// <summary>
         /// The index into Parameters of the parameter the view works on.
@@ -171,6 +177,7 @@ namespace LogFileViewer.Models
                 ProcessLogEntry start = step ?? recipe;
                 Recipe = recipe;
                 MultiStepLoad = step == null || continuousLoad;
+                MultiRun = multiRun;
                 LoadRecord = new LoadRecord(recipe, step, MultiStepLoad, continuousLoad);
                 RunMode = ModeOf(recipe.EntryType);
                 Parameters = new ProcessParameterList();
@@ -196,7 +203,8 @@ namespace LogFileViewer.Models
                 try
                 {
                     Log.AddEntry("Process Run", "Loading '{0}' from '{1}' at {2}", start.Text, _filename, _startPosition);
-                    _reader = new StreamReader(new FileStream(_filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), Encoding.UTF8);
+                    // A byte-order mark is kept as a character, as BasicLog counts it.
+                    _reader = new StreamReader(new FileStream(_filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), new UTF8Encoding(false), false);
                     Read(rows);
                 }
                 catch (Exception ex)

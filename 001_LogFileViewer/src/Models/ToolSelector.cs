@@ -104,9 +104,11 @@ namespace LogFileViewer.Models
         public void Remove(ToolEntry entry)
         {
             if (!entry.Editable.Value) return;
+            // A list bound to the selection clears it while the entry is removed.
+            bool current = entry == _currentSelection;
             Tools.Remove(entry);
             OnToolsChanged();
-            if (entry == _currentSelection) CurrentSelection = Tools[0];
+            if (current) CurrentSelection = Tools[0];
         }
 
         private static string StorageFilename
