@@ -141,8 +141,8 @@ namespace LogFileViewer.Models
                 cached = new HashSet<string>(db.CachedFiles.AsNoTracking().ToList().Select(c => c.File + "|" + c.FileSize));
             }
 
-            // Each chamber change is saved as the viewer's chamber option, so the chamber the
-            // logs started with is put back at the end.
+            // Each chamber change is saved as the viewer's chamber option, so the saved chamber
+            // is put back at the end; setting Chamber again would start another load.
             int savedChamber = logs.Chamber.Value;
             for (int chamber = 1; chamber <= CommandLineOptions.Options.ChamberCount && !_terminate; ++chamber)
             {
@@ -190,7 +190,7 @@ namespace LogFileViewer.Models
                 }
             }
             if (logs.Chamber.Value != savedChamber)
-                logs.Chamber.Value = savedChamber;
+                SerialiserFactory.SaveProcessLogOptions(savedChamber);
         }
 
         /// <summary>

@@ -157,12 +157,14 @@ namespace LogFileViewer.Models
         }
 
         /// <summary>
-        /// Entities are plain objects, so the task stays readable once its context is gone.
+        /// Entities are plain objects, so the task stays readable once its context is gone. The
+        /// SQLite provider cannot join a second included collection (APPLY), so Start loads the
+        /// alarms apart.
         /// </summary>
         private static IQueryable<AnalysisTask> WithInstances(ProcessLogIndexerDatabaseAccess db)
         {
             db.Configuration.ProxyCreationEnabled = false;
-            return db.AnalysisTasks.Include("Instances.Results.Parameter").Include("Instances.Alarms");
+            return db.AnalysisTasks.Include("Instances.Results.Parameter");
         }
 
         /// <summary>
@@ -181,6 +183,7 @@ namespace LogFileViewer.Models
                         using (var db = new ProcessLogIndexerDatabaseAccess())
                         {
                             AnalysisTask task = findTask(db);
+                            db.InstanceAlarms.Where(a => a.Instance.TaskID == task.ID).Load();
                             Analyse(db, task, directory);
                             db.SaveChanges();
                             Show(task);
