@@ -13,7 +13,8 @@ namespace DRADANIX.Licensing
     /// &lt;ProductFeatures&gt;&lt;Feature Name="..."&gt;value&lt;/Feature&gt;...&lt;/ProductFeatures&gt;
     /// &lt;HardwareID/&gt;&lt;Signature/&gt;&lt;/License&gt;.
     /// The signature is RSA (PKCS#1, SHA-256), base64, over the UTF-8 bytes of that element without
-    /// its Signature child, written without formatting whitespace (see GetSignedContent).
+    /// its Signature child, written without formatting whitespace (see GetSignedContent). The
+    /// expiry is kept in UTC, so the signed text is the same in every time zone.
     /// </summary>
     public sealed class License
     {
@@ -53,7 +54,7 @@ namespace DRADANIX.Licensing
             {
                 Id = Guid.Parse(Required(root, "Id")),
                 Type = (LicenseType)Enum.Parse(typeof(LicenseType), Required(root, "Type")),
-                Expiration = XmlConvert.ToDateTime(Required(root, "Expiration"), XmlDateTimeSerializationMode.RoundtripKind),
+                Expiration = XmlConvert.ToDateTime(Required(root, "Expiration"), XmlDateTimeSerializationMode.Utc),
                 HardwareID = (string)root.Element("HardwareID"),
                 Signature = (string)root.Element("Signature")
             };
@@ -100,7 +101,7 @@ namespace DRADANIX.Licensing
             XElement root = new XElement("License",
                 new XElement("Id", Id.ToString("D")),
                 new XElement("Type", Type.ToString()),
-                new XElement("Expiration", XmlConvert.ToString(Expiration, XmlDateTimeSerializationMode.RoundtripKind)),
+                new XElement("Expiration", XmlConvert.ToString(Expiration, XmlDateTimeSerializationMode.Utc)),
                 new XElement("Customer", new XElement("Name", Customer.Name)),
                 features,
                 HardwareID == null ? null : new XElement("HardwareID", HardwareID));

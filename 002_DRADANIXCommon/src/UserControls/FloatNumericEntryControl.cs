@@ -30,7 +30,8 @@ namespace DRADANIX.Common.UserControls
 
         private static string FormatValue(double value)
         {
-            return value.ToString(CultureInfo.CurrentCulture);
+            // "R", so that the text parses back to the same value and a set Value is not rounded.
+            return value.ToString("R", CultureInfo.CurrentCulture);
         }
 
         private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -24,5 +24,13 @@ namespace DRADANIX.ParameterModels.Models
             Value = value;
             return true;
         }
+
+        /// <summary>
+        /// Writes invariant text that parses back to the same value ("R"; the default keeps only 7 digits).
+        /// </summary>
+        public override string ToString()
+        {
+            return Value.ToString("R", CultureInfo.InvariantCulture);
+        }
     }
 }
