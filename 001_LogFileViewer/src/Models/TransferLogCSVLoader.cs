@@ -68,17 +68,22 @@ namespace LogFileViewer.Models
                 .Select(f => new FileEntry(f));
         }
 
+        /// <summary>
+        /// The tool may still be writing today's file, so it is opened with write sharing, as
+        /// BasicLog opens the logs.
+        /// </summary>
         private static IEnumerable<TransferLogEntry> ReadFile(string filename)
         {
-            foreach (string line in File.ReadLines(filename))
-            {
-                string[] f = line.Split(',').Select(s => s.Trim().Trim('"')).ToArray();
-                DateTime startTime;
-                if (!DateTime.TryParseExact(f[0], TimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out startTime))
-                    continue;
+            using (var reader = new StreamReader(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                for (string line; (line = reader.ReadLine()) != null; )
+                {
+                    string[] f = line.Split(',').Select(s => s.Trim().Trim('"')).ToArray();
+                    DateTime startTime;
+                    if (!DateTime.TryParseExact(f[0], TimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out startTime))
+                        continue;
 
-                yield return Parse(f, startTime);
-            }
+                    yield return Parse(f, startTime);
+                }
         }
 
         private static TransferLogEntry Parse(string[] f, DateTime startTime)
