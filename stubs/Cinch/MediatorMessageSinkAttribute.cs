@@ -1,5 +1,6 @@
 // Stand-in for Cinch (WPF MVVM framework): MediatorMessageSinkAttribute, which marks a method as the
-// handler of a mediator message.
+// handler of a mediator message. Handlers are registered with Mediator.RegisterHandler, so the
+// message name is not read back.
 using System;
 
 namespace Cinch
@@ -9,9 +10,6 @@ namespace Cinch
     {
         public MediatorMessageSinkAttribute(string message)
         {
-            Message = message;
         }
-
-        public string Message { get; private set; }
     }
 }

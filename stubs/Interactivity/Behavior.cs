@@ -5,7 +5,5 @@ namespace System.Windows.Interactivity
     public abstract class Behavior
     {
         internal abstract void Attach(DependencyObject associatedObject);
-
-        internal abstract void Detach();
     }
 }

@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 namespace System.Windows.Interactivity
 {
     /// <summary>
-    /// Attaches each behaviour added to the owner and detaches each one removed.
+    /// Attaches each behaviour added to the owner. Behaviours are only ever added, from XAML.
     /// </summary>
     public sealed class BehaviorCollection : Collection<Behavior>
     {
@@ -20,25 +20,6 @@ namespace System.Windows.Interactivity
         {
             base.InsertItem(index, item);
             item.Attach(_owner);
-        }
-
-        protected override void SetItem(int index, Behavior item)
-        {
-            this[index].Detach();
-            base.SetItem(index, item);
-            item.Attach(_owner);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            this[index].Detach();
-            base.RemoveItem(index);
-        }
-
-        protected override void ClearItems()
-        {
-            foreach (Behavior behavior in this) behavior.Detach();
-            base.ClearItems();
         }
     }
 }

@@ -3,8 +3,8 @@
 namespace System.Windows.Interactivity
 {
     /// <summary>
-    /// A behaviour attached to one object of type T. OnAttached runs after AssociatedObject is set,
-    /// OnDetaching before it is cleared.
+    /// A behaviour attached to one object of type T. OnAttached runs after AssociatedObject is set.
+    /// Nothing detaches a behaviour, so OnDetaching is only there to be overridden.
     /// </summary>
     public abstract class Behavior<T> : Behavior where T : DependencyObject
     {
@@ -22,12 +22,6 @@ namespace System.Windows.Interactivity
         {
             AssociatedObject = (T)associatedObject;
             OnAttached();
-        }
-
-        internal override void Detach()
-        {
-            OnDetaching();
-            AssociatedObject = null;
         }
     }
 }

@@ -154,11 +154,3 @@ namespace Telerik.Windows.Controls
         }
     }
 }
-
-namespace Telerik.Windows.Controls.Cells
-{
-    // Nothing here is called; the type gives the namespace that SystemLogView imports.
-    internal static class NamespaceMarker
-    {
-    }
-}

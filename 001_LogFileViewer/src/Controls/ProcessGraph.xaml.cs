@@ -263,9 +263,8 @@ namespace LogFileViewer.Controls
         private IEnumerable<Tuple<double, double, string, double>> Values(ProcessParameter parameter)
         {
             var run = Log;
-            var index = 0;
-            while (index < run.Parameters.Count && run.Parameters[index] != parameter) index++;
-            if (run.Rows.Count == 0 || index == run.Parameters.Count) yield break;
+            var index = run.Parameters.IndexOf(parameter);
+            if (run.Rows.Count == 0 || index < 0) yield break;
 
             var origin = run.Rows[0].Time.Date;
             double setValue = 0;

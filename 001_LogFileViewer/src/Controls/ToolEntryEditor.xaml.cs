@@ -38,27 +38,18 @@ namespace LogFileViewer.Controls
         }
 
         /// <summary>
-        /// Returns false, after telling the user, when the selected entry may not be changed.
+        /// The fixed entry is left as it is, and the user is told so.
         /// </summary>
-        private bool CanChangeSelected()
-        {
-            if (Selected == null) return false;
-            if (!Selected.Editable.Value)
-            {
-                MessageBox.Show(Properties.Resources.ReadOnlyEntryMessage);
-                return false;
-            }
-            return true;
-        }
-
         private void UpdateButton_Click(object sender, RoutedEventArgs e)
         {
-            if (CanChangeSelected()) _tools.Update(Selected, ToolNameEntry.Text, DirectoryEntry.Text);
+            if (Selected != null && !_tools.Update(Selected, ToolNameEntry.Text, DirectoryEntry.Text))
+                MessageBox.Show(Properties.Resources.ReadOnlyEntryMessage);
         }
 
         private void RemoveButton_Click(object sender, RoutedEventArgs e)
         {
-            if (CanChangeSelected()) _tools.Remove(Selected);
+            if (Selected != null && !_tools.Remove(Selected))
+                MessageBox.Show(Properties.Resources.ReadOnlyEntryMessage);
         }
     }
 }

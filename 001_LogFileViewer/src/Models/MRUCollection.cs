@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using System.IO;
 using System.Linq;
 
 namespace LogFileViewer.Models
@@ -40,18 +39,13 @@ namespace LogFileViewer.Models
         public void Load(string fileName)
         {
             Clear();
-            string path = SerialiserFactory.GetUserFilename(fileName);
-            if (!File.Exists(path)) return;
-
-            foreach (string line in File.ReadAllLines(path).Where(l => l.Length > 0).Take(_capacity))
-                if (!Contains(line)) base.Add(line);
+            foreach (string[] f in SerialiserFactory.ReadRecords(SerialiserFactory.GetUserFilename(fileName), 1).Take(_capacity))
+                if (!Contains(f[0])) base.Add(f[0]);
         }
 
         public void Save(string fileName)
         {
-            string path = SerialiserFactory.GetUserFilename(fileName);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllLines(path, this);
+            SerialiserFactory.WriteLines(SerialiserFactory.GetUserFilename(fileName), this);
         }
     }
 }

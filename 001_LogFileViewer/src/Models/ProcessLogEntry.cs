@@ -172,7 +172,7 @@ namespace LogFileViewer.Models
                     break;
                 case 'P':
                     EntryType = KindOf(data[5]);
-                    string[] parts = data.Length > 11 ? data.Substring(11).Split(' ') : new string[0];
+                    string[] parts = Tokens(data);
                     Text = Token(parts, 0);
                     _batch = Token(parts, 1);
                     ID = Token(parts, 2);
@@ -382,9 +382,9 @@ namespace LogFileViewer.Models
             List<ProcessLogEntry> walk = new List<ProcessLogEntry>();
             AddToWalk(walk);
             int start = 0;
-            if (mode != IgnoreMode.DontIgnore && ignore != null && walk.Contains(ignore))
+            int index = mode != IgnoreMode.DontIgnore && ignore != null ? walk.IndexOf(ignore) : -1;
+            if (index >= 0)
             {
-                int index = walk.IndexOf(ignore);
                 List<ProcessLogEntry> skipped = new List<ProcessLogEntry>();
                 if (ignore != this)
                     ignore.AddToWalk(skipped);
@@ -451,7 +451,18 @@ namespace LogFileViewer.Models
             }
         }
 
-        private static string Token(string[] parts, int index)
+        /// <summary>
+        /// The space-separated tokens from 11 on; none when the line is shorter.
+        /// </summary>
+        internal static string[] Tokens(string data)
+        {
+            return data.Length > 11 ? data.Substring(11).Split(' ') : new string[0];
+        }
+
+        /// <summary>
+        /// The token at index with '_' read as a space, or "" past the last token.
+        /// </summary>
+        internal static string Token(string[] parts, int index)
         {
             return parts.Length > index ? parts[index].Replace('_', ' ').Trim() : string.Empty;
         }

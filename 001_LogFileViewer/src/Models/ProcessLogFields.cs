@@ -21,7 +21,6 @@ namespace LogFileViewer.Models
         /// </summary>
         public ProcessLogFields(int line, string text, long position, bool fromCache)
         {
-            Line = line;
             Text = text;
             Position = position;
             Fields = new List<ProcessLogField>();
@@ -38,7 +37,6 @@ namespace LogFileViewer.Models
             }
         }
 
-        public int Line { get; private set; }
         public string Text { get; private set; }
         public long Position { get; private set; }
         public StepTimeUnit TimeUnit { get; private set; }

@@ -52,8 +52,7 @@ namespace LogFileViewer.Models
                 if (_busy != value)
                 {
                     _busy = value;
-                    if (PropertyChanged != null)
-                        PropertyChanged(this, new PropertyChangedEventArgs("Busy"));
+                    PropertyChanged.NotifyPropertyChanged(this, "Busy");
                 }
             }
         }

@@ -60,7 +60,6 @@ namespace LogFileViewer.Models
         private bool _inStep;
         private bool _endpoint;
         private bool _display;
-        private bool _buildRows;
 
         public ProcessRun(Dispatcher dispatcher, string uniqueID)
         {
@@ -197,7 +196,6 @@ namespace LogFileViewer.Models
                 _currentStep = null;
                 _lastSetRow = null;
                 _display = display;
-                _buildRows = display || multiRun;
 
                 List<ProcessRow> rows = new List<ProcessRow>();
                 try
@@ -218,7 +216,7 @@ namespace LogFileViewer.Models
                 if (PropertyChanged != null)
                     PropertyChanged(this, new PropertyChangedEventArgs(string.Empty));
                 // Adding the rows as one batch raises the Reset that rebuilds the view.
-                if (_buildRows)
+                if (BuildRows)
                 {
                     Rows.Clear();
                     Rows.Add(rows, true);
@@ -269,12 +267,11 @@ namespace LogFileViewer.Models
             int code = (axis == 2 ? 3 : 1) << shift;
             p.Selected.Value = (p.Selected.Value & ~(3 << shift)) | code;
 
-            Func<int, string, string, string> perGraph = (g, value, other) => g == graph ? value : other;
-            var graphs = Enumerable.Range(1, 4);
-            string modes = string.Join(",", graphs.Select(g => perGraph(g, mode.ToString(), GraphModeEnum.OnlyMV.ToString())));
-            string tolerances = string.Join(",", graphs.Select(g => GraphToleranceEnum.NoTolerances.ToString()));
-            string windows = string.Join(",", graphs.Select(g => perGraph(g, derivativeWindow.ToString(CultureInfo.InvariantCulture), "0")));
-            RaisePlot(new PlotRequest(p.Field.Name, code, modes, tolerances, windows));
+            // One entry per graph: the given value for this graph, the other for the rest.
+            Func<string, string, string> perGraph = (value, other) => string.Join(",", Enumerable.Range(1, 4).Select(g => g == graph ? value : other));
+            string noTolerances = GraphToleranceEnum.NoTolerances.ToString();
+            RaisePlot(new PlotRequest(p.Field.Name, code, perGraph(mode.ToString(), GraphModeEnum.OnlyMV.ToString()),
+                perGraph(noTolerances, noTolerances), perGraph(derivativeWindow.ToString(CultureInfo.InvariantCulture), "0")));
         }
 
         public void RemoveGraphParameter(int graph, ProcessParameter p)
@@ -358,7 +355,7 @@ namespace LogFileViewer.Models
         private void StartStep(string line, List<ProcessRow> rows)
         {
             ProcessStepDataEntry step = _step != null && _step.Position == _position ? _step : new ProcessStepDataEntry(Recipe, _fields, _fileDate, _filename, _lineNo, _position, line);
-            string[] parts = line.Length > 11 ? line.Substring(11).Split(' ') : new string[0];
+            string[] parts = ProcessLogEntry.Tokens(line);
             int stepNo = step.GetStepNumber();
 
             if (Parameters.Count == 0)
@@ -376,13 +373,13 @@ namespace LogFileViewer.Models
             // Configured field i is token 5 + i, after the name, number, duration and two more.
             SetStepValue(StepTime, stepNo, step.StepSeconds);
             for (int i = 1; i < Parameters.Count; i++)
-                SetStepValue(Parameters[i], stepNo, Parameters[i].Field.FormatValue(Token(parts, 4 + i)));
+                SetStepValue(Parameters[i], stepNo, Parameters[i].Field.FormatValue(ProcessLogEntry.Token(parts, 4 + i)));
 
             _currentStep = step;
             _inStep = true;
             StepTimeCountsDown = step.GetStepSeconds() > 0;
 
-            if (_buildRows)
+            if (BuildRows)
             {
                 _lastSetRow = new ProcessRow(Resources.SetValueName, step.LogTime, step);
                 _lastSetRow.Values.AddRange(Parameters.Select(p => (object)p.SetValue));
@@ -394,14 +391,14 @@ namespace LogFileViewer.Models
         private void AddSample(string line, List<ProcessRow> rows)
         {
             DateTime time = _fileDate.AddSeconds(ProcessLogEntry.Seconds(line));
-            string[] parts = line.Length > 11 ? line.Substring(11).Split(' ') : new string[0];
+            string[] parts = ProcessLogEntry.Tokens(line);
 
             StepTime.Values.Add(StepTime.Field.FormatValue((time - _currentStep.LogTime).TotalSeconds.ToString(CultureInfo.InvariantCulture)));
             for (int i = 1; i < Parameters.Count; i++)
-                Parameters[i].Values.Add(Parameters[i].Field.FormatValue(Token(parts, i - 1)));
+                Parameters[i].Values.Add(Parameters[i].Field.FormatValue(ProcessLogEntry.Token(parts, i - 1)));
             MaxReadbacks = StepTime.Values.Count;
 
-            if (_buildRows)
+            if (BuildRows)
             {
                 ProcessRow row = new ProcessRow(Resources.MeasuredValueName, time, _currentStep) { PreviousSetpoints = _lastSetRow };
                 row.Values.AddRange(Parameters.Select(p => (object)p.Values[p.Values.Count - 1]));
@@ -532,11 +529,6 @@ namespace LogFileViewer.Models
             p.SetValues.Add(new KeyValuePair<int, string>(stepNo, value));
         }
 
-        private static string Token(string[] parts, int index)
-        {
-            return parts.Length > index ? parts[index].Replace('_', ' ').Trim() : string.Empty;
-        }
-
         /// <summary>
         /// The run mode follows the recipe's kind.
         /// </summary>
@@ -554,6 +546,11 @@ namespace LogFileViewer.Models
                 case ProcessLogEntry.LogEntryType.Endpoint: return RunMode.Signal;
                 default: return RunMode.None;
             }
+        }
+
+        private bool BuildRows
+        {
+            get { return _display || MultiRun; }
         }
 
         private void Raise(EventHandler handler)

@@ -30,7 +30,7 @@ namespace LogFileViewer.Models
                 "Contoso Labs", "Log Viewer", fileName);
         }
 
-        private static void WriteLines(string file, IEnumerable<string> lines)
+        internal static void WriteLines(string file, IEnumerable<string> lines)
         {
             string folder = Path.GetDirectoryName(Path.GetFullPath(file));
             Directory.CreateDirectory(folder);
@@ -41,7 +41,7 @@ namespace LogFileViewer.Models
         /// Splits each non-empty line into at most count fields, the last taking the rest of the
         /// line.
         /// </summary>
-        private static IEnumerable<string[]> ReadRecords(string file, int count)
+        internal static IEnumerable<string[]> ReadRecords(string file, int count)
         {
             if (!File.Exists(file)) return Enumerable.Empty<string[]>();
             return File.ReadAllLines(file).Where(l => l.Length > 0).Select(l => l.Split(new[] { '\t' }, count)).Where(f => f.Length == count);

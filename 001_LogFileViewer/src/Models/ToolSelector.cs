@@ -86,29 +86,32 @@ namespace LogFileViewer.Models
         }
 
         /// <summary>
-        /// Renames and re-points an editable entry. When it is the current selection, the new
-        /// folder is reloaded through SelectionChanged.
+        /// Renames and re-points an editable entry, and returns false for one that is not. When it
+        /// is the current selection, the new folder is reloaded through SelectionChanged.
         /// </summary>
-        public void Update(ToolEntry entry, string name, string directory)
+        public bool Update(ToolEntry entry, string name, string directory)
         {
-            if (!entry.Editable.Value) return;
+            if (!entry.Editable.Value) return false;
             entry.ToolName.Value = name;
             entry.DirectoryName.Value = directory;
             OnToolsChanged();
             if (entry == _currentSelection) OnSelectionChanged();
+            return true;
         }
 
         /// <summary>
-        /// Removing the current selection selects the command-line entry.
+        /// Removes an editable entry, and returns false for one that is not. Removing the current
+        /// selection selects the command-line entry.
         /// </summary>
-        public void Remove(ToolEntry entry)
+        public bool Remove(ToolEntry entry)
         {
-            if (!entry.Editable.Value) return;
+            if (!entry.Editable.Value) return false;
             // A list bound to the selection clears it while the entry is removed.
             bool current = entry == _currentSelection;
             Tools.Remove(entry);
             OnToolsChanged();
             if (current) CurrentSelection = Tools[0];
+            return true;
         }
 
         private static string StorageFilename
@@ -138,7 +141,7 @@ namespace LogFileViewer.Models
 
         private void OnSelectionChanged()
         {
-            if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs("CurrentSelection"));
+            PropertyChanged.NotifyPropertyChanged(this, "CurrentSelection");
             if (SelectionChanged != null) SelectionChanged(this, new ToolSelectorEventArgs(_currentSelection));
         }
     }
