@@ -123,8 +123,7 @@ namespace LogFileViewer.Models
         {
             try
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(StorageFilename));
-                File.WriteAllLines(StorageFilename, new[] { _currentSelection == null ? string.Empty : _currentSelection.ToolName.Value }
+                SerialiserFactory.WriteLines(StorageFilename, new[] { _currentSelection == null ? string.Empty : _currentSelection.ToolName.Value }
                     .Concat(Tools.Where(t => t.Editable.Value).Select(t => t.ToolName.Value + "\t" + t.DirectoryName.Value)));
             }
             catch (Exception ex)
