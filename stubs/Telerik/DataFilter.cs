@@ -1,6 +1,5 @@
 // Stand-in for Telerik UI for WPF (Telerik.Windows.Data, Telerik.Windows.Controls.Data.DataFilter):
 // the filter model and the RadDataFilter control holding it. No filter editor is drawn.
-using System.Collections;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -95,8 +94,5 @@ namespace Telerik.Windows.Controls
             get { return (FilterViewModel)GetValue(ViewModelProperty); }
             set { SetValue(ViewModelProperty, value); }
         }
-
-        // The items whose members a filter editor would offer; kept only.
-        public IEnumerable Source { get; set; }
     }
 }

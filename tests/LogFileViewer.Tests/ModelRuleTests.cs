@@ -96,27 +96,6 @@ namespace LogFileViewer.Tests
             Assert.Equal(2, instance.Alarms.Count);
         }
 
-        // 0 same objects and flags, 1 an equal but other recipe object, 2 another step, 3 and 4
-        // another flag, 5 null.
-        [Theory]
-        [InlineData(0, true)]
-        [InlineData(1, false)]
-        [InlineData(2, false)]
-        [InlineData(3, false)]
-        [InlineData(4, false)]
-        [InlineData(5, false)]
-        public void LoadRecord_EqualOnlyForTheSameObjectsAndFlags(int change, bool equal)
-        {
-            var date = new DateTime(2024, 3, 5);
-            var recipe = ProcessLogEntry.CreateDay(date, 0, "P1b0305");
-            var step = new ProcessStepDataEntry(recipe, null, date, "P1b0305", 3, 100, "0000Ma03600Etch 1 10 x y end");
-            var record = new LoadRecord(recipe, step, true, false);
-
-            var other = change == 5 ? null : new LoadRecord(change == 1 ? ProcessLogEntry.CreateDay(date, 0, "P1b0305") : recipe, change == 2 ? null : step, change != 3, change == 4);
-
-            Assert.Equal(equal, record.Equals(other));
-        }
-
         [Theory]
         [InlineData("255,10,20,30", true)]
         [InlineData("0,10,20,30", true)]

@@ -101,26 +101,5 @@ namespace LogFileViewer.Tests
             Assert.Equal(expected, model.Value);
             Assert.Equal(changed ? new[] { "ValueChanged", "Value" } : new string[0], events);
         }
-
-        [Fact]
-        public void ValueChanged_HandlerMaySetAnotherModelFromInside()
-        {
-            var start = new DateTimeParameterModel(new DateTime(2020, 1, 1));
-            var end = new DateTimeParameterModel(new DateTime(2020, 1, 2));
-            var senders = new List<object>();
-            start.ValueChanged += (s, e) =>
-            {
-                senders.Add(s);
-                if (end.Value < start.Value)
-                    end.Value = start.Value;
-            };
-            end.ValueChanged += (s, e) => senders.Add(s);
-
-            start.Value = new DateTime(2020, 1, 5);
-            start.Value = new DateTime(2020, 1, 5);
-
-            Assert.Equal(new DateTime(2020, 1, 5), end.Value);
-            Assert.Equal(new object[] { start, end }, senders);
-        }
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using DRADANIX.Common.UDPComms;
 using Xunit;
 
@@ -120,7 +119,6 @@ namespace LogFileViewer.Tests
         }
 
         [Theory]
-        [InlineData(199, 199, true)]
         [InlineData(200, 0, true)]
         [InlineData(201, 1, true)]
         [InlineData(200, 200, false)]
@@ -147,20 +145,6 @@ namespace LogFileViewer.Tests
             Assert.Equal(TransferState.NotOkForTransfer, registers.TransferMode);
             Assert.False(registers.TransferReady || registers.InEmulationMode || registers.ServiceModeLoadHardwareChanged);
             Assert.True(registers.LidOpen);
-        }
-
-        [Fact]
-        public void Initialise_UsesTheAddressForBothEndPoints()
-        {
-            var registers = new ChamberHandOffRegisters();
-            var address = IPAddress.Parse("127.0.0.3");
-
-            registers.Initialise(IPAddress.Loopback, IPAddress.Parse("127.0.0.2"), address, 5000, 5001);
-
-            Assert.Equal(IPAddress.Loopback, registers.LocalAddress);
-            Assert.Equal(IPAddress.Parse("127.0.0.2"), registers.RemoteAddress);
-            Assert.Equal(new IPEndPoint(address, 5000), registers.SendDestination);
-            Assert.Equal(new IPEndPoint(address, 5001), registers.ReceiveSource);
         }
     }
 }

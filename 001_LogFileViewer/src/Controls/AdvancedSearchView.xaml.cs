@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Windows;
 using LogFileViewer.Models;
 
@@ -14,10 +13,6 @@ namespace LogFileViewer.Controls
         {
             DataContext = model;
             InitializeComponent();
-
-            // The filters offer the members of the indexed recipe and step records.
-            RecipeFilter.Source = new List<ProcessLogRecipe>();
-            StepFilter.Source = new List<ProcessLogStep>();
         }
     }
 }
