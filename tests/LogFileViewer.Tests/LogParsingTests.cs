@@ -227,6 +227,17 @@ namespace LogFileViewer.Tests
             Assert.Equal(step.LogTime.AddSeconds(seconds), step.EndTime);
         }
 
+        [Fact]
+        public void EndRecord_CountsFromACachedStepsDate()
+        {
+            var cached = new ProcessLogStep { LogTime = FileDate.AddMinutes(23 * 60 + 50), Text = "Etch" };
+            var step = ProcessStepDataEntry.CreateStep(cached, null, null);
+
+            step.SetEndTime("0000R000600");
+
+            Assert.Equal(FileDate.AddDays(1).AddMinutes(10), step.EndTime);
+        }
+
         [Theory]
         [InlineData("P3b0305", "2024-03-05")]
         [InlineData("abC0412.log", "1999-04-12")]

@@ -144,6 +144,12 @@ namespace LogFileViewer.Controls
 
         private void ExpandRequested(object sender, EventArgs e)
         {
+            if (!this.Dispatcher.CheckAccess())
+            {
+                this.Dispatcher.Invoke(new Action(delegate() { ExpandRequested(sender, e); }));
+                return;
+            }
+
             Log.AddEntry("Process Log", "Expand Requested");
             dataPanel.ExpandAllHierarchyItems();
         }

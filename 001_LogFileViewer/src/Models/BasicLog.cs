@@ -259,7 +259,7 @@ namespace LogFileViewer.Models
                 ThreadPool.QueueUserWorkItem(o => LoadFiles(onLoadComplete, findLatest));
         }
 
-        protected void StartLoadingTodaysFile(FileEntry file)
+        protected void StartLoadingTodaysFile(FileEntry file, Action onLoadComplete)
         {
            Log.AddEntry(_name, "Attempting to load '{0}' in real-time mode", file.Filename);
 
@@ -284,7 +284,8 @@ namespace LogFileViewer.Models
                 try
                 {
                     // The outer loop reopens the file after each inner break that was not a stop.
-                    // On a change of day the new day's file name is picked up here.
+                    // On a change of day the inner loop breaks once the new day's file exists, and
+                    // that file is opened here.
                     while (!_stopLoading)
                     {
                         int lineNo = 0;
@@ -304,13 +305,15 @@ namespace LogFileViewer.Models
                                     var now = DateTime.Now;
                                     // Only the day of the month is compared, so a change to the
                                     // same day number in another month is not seen. When the day
-                                    // changes, new entries take today's date and the next open
-                                    // reads the new day's file.
-                                    if (fileDate.Day != now.Day)
+                                    // changes and the tool has created the new day's file, new
+                                    // entries take its date and the next open reads it.
+                                    if (fileDate.Day != now.Day && File.Exists(GetTodaysLogFilename()))
                                     {
                                        Log.AddEntry(_name, "Date has changed - try reading new days log file");
-                                        fileDate = now;
+                                        fileDate = now.Date;
                                         todaysLogFile = GetTodaysLogFilename();
+                                        _file = new FileEntry(todaysLogFile);
+                                        break;
                                     }
 
                                     // when we reach the end clear induce a selection change notification.
@@ -323,6 +326,14 @@ namespace LogFileViewer.Models
                                             LogEntries.SuppressNotification = true;
                                         }
                                         processedSomething = false;
+                                    }
+
+                                    // The load's callback runs once, when today's file has first
+                                    // been read to its end.
+                                    if (onLoadComplete != null)
+                                    {
+                                        onLoadComplete();
+                                        onLoadComplete = null;
                                     }
 
                                     Thread.Sleep(10);
@@ -478,15 +489,15 @@ namespace LogFileViewer.Models
                 PostLoad();
                 LogEntries.RestartNotification(false);
                 _notLoading.Set();
-                if (onLoadComplete != null)
+                if (onLoadComplete != null && realTimeFile == null)
                     onLoadComplete();
                 SignalLoadComplete();
                 this.Invoke(() => { IsBusy.Value = false; IsIdle.Value = true; });
 
                 // Live reading of today's file starts only after the load-complete events, so its
-                // first entries follow the historic ones.
+                // first entries follow the historic ones. The load's callback then waits for it.
                 if (realTimeFile != null)
-                   StartLoadingTodaysFile(realTimeFile);
+                   StartLoadingTodaysFile(realTimeFile, onLoadComplete);
             }
         }
 

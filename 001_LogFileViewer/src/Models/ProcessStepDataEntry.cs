@@ -51,7 +51,7 @@ namespace LogFileViewer.Models
                 Position = step.Position,
                 EntryType = (LogEntryType)step.EntryType,
                 LogTime = step.LogTime,
-                StartDate = step.LogTime,
+                StartDate = step.LogTime.Date,
                 EndTime = step.LogTime + actualLength,
                 ActualLength = actualLength,
                 Text = step.Text,
