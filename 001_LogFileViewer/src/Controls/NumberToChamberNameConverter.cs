@@ -8,12 +8,15 @@ namespace LogFileViewer.Controls
 {
     /// <summary>
     /// Turns a sequence of chamber numbers into display strings, using the configured chamber name
-    /// where one exists and the number itself otherwise.
+    /// where one exists and the number itself otherwise. A single number gives its one string.
     /// </summary>
     public class NumberToChamberNameConverter : IValueConverter
     {
         public object Convert(object value, System.Type targetType, object parameter, CultureInfo culture)
         {
+            if (value is int)
+                return ((List<string>)Convert(new[] { value }, targetType, parameter, culture))[0];
+
             var values = value as IEnumerable;
             var list = new List<string>();
 

@@ -171,7 +171,7 @@ namespace LogFileViewer.Models
                     if (String.IsNullOrWhiteSpace(chamber))
                         continue;
 
-                    ChamberNames[count] = chamber;
+                    ChamberNames[count] = chamber.Trim();
                 }
             }
 
