@@ -1,8 +1,13 @@
 using System;
 using System.Linq;
+using System.Linq.Expressions;
+using System.Reflection;
+using System.Runtime.Serialization;
 using LogFileViewer.Models;
 using OxyPlot;
 using OxyPlot.Series;
+using Telerik.Windows.Controls.Data.DataFilter;
+using Telerik.Windows.Data;
 using Xunit;
 using SystemType = LogFileViewer.Models.SystemLogEntry.LogEntryType;
 
@@ -94,6 +99,20 @@ namespace LogFileViewer.Tests
             Assert.Equal(new[] { 3, 4, 3.5, 0.2 }, new[] { updated.Min, updated.Max, updated.Average, updated.StandardDeviation });
             Assert.Equal(2, instance.Results.Count);
             Assert.Equal(2, instance.Alarms.Count);
+        }
+
+        [Fact]
+        public void AdvancedSearch_IsNullTestsTheMember()
+        {
+            var recipe = Expression.Parameter(typeof(ProcessLogRecipe));
+            var filter = new FilterViewModel { SimpleFilter = new SimpleFilterViewModel { Member = "Batch", Operator = FilterOperator.IsNull } };
+            var create = typeof(AdvancedSearchModel).GetMethod("CreateFilter", BindingFlags.NonPublic | BindingFlags.Instance).MakeGenericMethod(typeof(ProcessLogRecipe));
+
+            var body = (Expression)create.Invoke(FormatterServices.GetUninitializedObject(typeof(AdvancedSearchModel)), new object[] { recipe, filter });
+            var isNull = Expression.Lambda<Func<ProcessLogRecipe, bool>>(body, recipe).Compile();
+
+            Assert.True(isNull(new ProcessLogRecipe()));
+            Assert.False(isNull(new ProcessLogRecipe { Batch = "B1" }));
         }
 
         // 0 same objects and flags, 1 an equal but other recipe object, 2 another step, 3 and 4

@@ -116,11 +116,11 @@ namespace LogFileViewer.Models
                             break;
                         case FilterOperator.IsNull:
                         case FilterOperator.IsEmpty:
-                            testFilter = Expression.Call(constant, typeof(string).GetMethod("IsNullOrEmpty"));
+                            testFilter = Expression.Call(typeof(string).GetMethod("IsNullOrEmpty"), me);
                             break;
                         case FilterOperator.IsNotNull:
                         case FilterOperator.IsNotEmpty:
-                            testFilter = Expression.Not(Expression.Call(constant, typeof(string).GetMethod("IsNullOrEmpty")));
+                            testFilter = Expression.Not(Expression.Call(typeof(string).GetMethod("IsNullOrEmpty"), me));
                             break;
                     }
                 }

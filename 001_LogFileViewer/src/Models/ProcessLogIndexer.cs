@@ -94,6 +94,19 @@ namespace LogFileViewer.Models
                 }
 
                 Busy = true;
+                // Every tool's row is written before any is parsed, so the advanced search finds
+                // its folder's row from the start of the pass.
+                foreach (ToolEntry tool in tools)
+                {
+                    try
+                    {
+                        WriteSystem(tool.ToolName.Value, tool.DirectoryName.Value);
+                    }
+                    catch (Exception ex)
+                    {
+                        ExceptionManager.Publish(ex);
+                    }
+                }
                 foreach (ToolEntry tool in tools)
                 {
                     if (_terminate)
@@ -120,29 +133,16 @@ namespace LogFileViewer.Models
             var logs = new ProcessLogs(_dispatcher, InstanceId, directory, toolName, DateTime.Today, DateTime.Today, false)
             {
                 SingleThread = true,
-                DontContinuouslyScanTodaysFile = true
+                DontContinuouslyScanTodaysFile = true,
+                DontSaveChamber = true
             };
             logs.UseCache.Value = false;
 
-            int systemKey;
+            int systemKey = WriteSystem(toolName, logs.LogDirectory);
             HashSet<string> cached;
             using (var db = new ProcessLogIndexerDatabaseAccess())
-            {
-                // The system is found again by the directory string that ProcessLogs and the
-                // advanced search hold.
-                ProcessLogSystem system = db.Systems.Where(s => s.Directory == logs.LogDirectory).FirstOrDefault();
-                if (system == null)
-                    system = db.Systems.Add(new ProcessLogSystem { Directory = logs.LogDirectory });
-                system.SystemName = toolName;
-                system.LastDateChecked = DateTime.Now;
-                db.SaveChanges();
-                systemKey = system.Key;
                 cached = new HashSet<string>(db.CachedFiles.AsNoTracking().ToList().Select(c => c.File + "|" + c.FileSize));
-            }
 
-            // Each chamber change is saved as the viewer's chamber option, so the saved chamber
-            // is put back at the end; setting Chamber again would start another load.
-            int savedChamber = logs.Chamber.Value;
             for (int chamber = 1; chamber <= CommandLineOptions.Options.ChamberCount && !_terminate; ++chamber)
             {
                 var sizes = new Dictionary<string, long>();
@@ -171,14 +171,15 @@ namespace LogFileViewer.Models
                     }
                 }
 
-                // A day is loaded as a whole, as ProcessLogs loads it.
+                // A day is loaded as a whole with the days either side, so a run over midnight is
+                // cached as a load across the days gives it; AddRecipe keeps the file's own recipes.
                 foreach (var day in files.GroupBy(f => f.Date).OrderBy(g => g.Key))
                 {
                     if (_terminate)
                         break;
                     try
                     {
-                        logs.Load(day.Key, day.Key, chamber);
+                        logs.Load(day.Key.AddDays(-1), day.Key.AddDays(1), chamber);
                         foreach (FileEntry file in day)
                             IndexFile(logs, file.Filename, sizes[file.Filename], systemKey, chamber);
                     }
@@ -188,8 +189,24 @@ namespace LogFileViewer.Models
                     }
                 }
             }
-            if (logs.Chamber.Value != savedChamber)
-                SerialiserFactory.SaveProcessLogOptions(savedChamber);
+        }
+
+        /// <summary>
+        /// The system is found again by the directory string that ProcessLogs and the advanced
+        /// search hold.
+        /// </summary>
+        private static int WriteSystem(string toolName, string directory)
+        {
+            using (var db = new ProcessLogIndexerDatabaseAccess())
+            {
+                ProcessLogSystem system = db.Systems.Where(s => s.Directory == directory).FirstOrDefault();
+                if (system == null)
+                    system = db.Systems.Add(new ProcessLogSystem { Directory = directory });
+                system.SystemName = toolName;
+                system.LastDateChecked = DateTime.Now;
+                db.SaveChanges();
+                return system.Key;
+            }
         }
 
         /// <summary>

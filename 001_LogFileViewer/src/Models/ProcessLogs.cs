@@ -80,8 +80,9 @@ using DRADANIX.DebugLogging;
                 Load(findLatest: true);
 
             // The chamber is saved even when the load is skipped, so the next start opens the same
-            // chamber.
-            SerialiserFactory.SaveProcessLogOptions(Chamber.Value);
+            // chamber; an instance that is not the user's, such as the indexer's, saves nothing.
+            if (!DontSaveChamber)
+                SerialiserFactory.SaveProcessLogOptions(Chamber.Value);
         }
 
         private void ViewGeneralLogs_ValueChanged(object sender, EventArgs e)
@@ -794,6 +795,8 @@ using DRADANIX.DebugLogging;
         public List<int> Chambers { get; private set; }
 
         public IntParameterModel Chamber { get; private set; }
+
+        public bool DontSaveChamber { get; set; }
 
         public ProcessRun DisplayLog { get; private set; }
 
