@@ -596,9 +596,8 @@ namespace LogFileViewer.Models
 
                         foreach (var list in parameters.Values)
                         {
-                            // The shared run columns come from the first parameter's list, so that
-                            // list must be at least as long as the longest one or the indexing
-                            // fails.
+                            // The shared run columns come from the first parameter's list; the
+                            // analyser gives every list one entry per run, in the same order.
                             if (first)
                             {
                                 first = false;

@@ -337,14 +337,16 @@ namespace LogFileViewer.Models
             var alarms = new List<string>();
             if (task != null)
             {
+                // Every parameter gets an entry for every run, so the lists line up run by run; a
+                // run without the parameter's values has no statistics in its entry.
+                foreach (string name in task.Instances.SelectMany(i => i.Results).Select(r => r.Parameter.Name).Distinct())
+                    results[name] = new StatisticalAnalysisParameter();
                 foreach (AnalysisInstance instance in task.Instances.OrderBy(i => i.Time))
                 {
-                    foreach (AnalysisResult result in instance.Results)
+                    foreach (var list in results)
                     {
-                        StatisticalAnalysisParameter list;
-                        if (!results.TryGetValue(result.Parameter.Name, out list))
-                            results[result.Parameter.Name] = list = new StatisticalAnalysisParameter();
-                        list.Add(new StatisticalAnalysisInstance
+                        AnalysisResult result = instance.Results.FirstOrDefault(r => r.Parameter.Name == list.Key);
+                        list.Value.Add(new StatisticalAnalysisInstance
                         {
                             StartTime = instance.Time,
                             Recipe = instance.Recipe,
@@ -354,10 +356,10 @@ namespace LogFileViewer.Models
                             Lot = instance.LotID,
                             Source = instance.Source,
                             Comment = instance.Comment,
-                            Min = result.Min,
-                            Max = result.Max,
-                            Mean = result.Average,
-                            StdDev = result.StandardDeviation
+                            Min = result?.Min,
+                            Max = result?.Max,
+                            Mean = result?.Average,
+                            StdDev = result?.StandardDeviation
                         });
                     }
                     alarms.AddRange(instance.Alarms.Select(a => string.Format("{0}: {1}", instance.Time, a.Description)));
@@ -383,11 +385,11 @@ namespace LogFileViewer.Models
             model.Axes.Add(new LinearAxis { Position = AxisPosition.Left });
             var means = new LineSeries { Title = "Mean", MarkerType = MarkerType.Circle };
             var trend = new TrendCalculator();
-            foreach (StatisticalAnalysisInstance instance in instances)
+            foreach (StatisticalAnalysisInstance instance in instances.Where(i => i.Mean != null))
             {
                 double x = DateTimeAxis.ToDouble(instance.StartTime);
-                means.Points.Add(new DataPoint(x, instance.Mean));
-                trend.AddData(x, instance.Mean);
+                means.Points.Add(new DataPoint(x, instance.Mean.Value));
+                trend.AddData(x, instance.Mean.Value);
             }
             model.Series.Add(means);
             // One run, or runs at one time, give no slope.

@@ -3,7 +3,8 @@ using System;
 namespace LogFileViewer.Models
 {
     /// <summary>
-    /// One analysed step instance: where it ran and the statistics of one parameter in it.
+    /// One analysed step instance: where it ran and the statistics of one parameter in it, none
+    /// when the run has no values of the parameter.
     /// </summary>
     public class StatisticalAnalysisInstance
     {
@@ -20,10 +21,10 @@ namespace LogFileViewer.Models
         public string Source { get; set; }
         public string Comment { get; set; }
 
-        public double Min { get; set; }
-        public double Max { get; set; }
-        public double Range { get { return Max - Min; } }
-        public double Mean { get; set; }
-        public double StdDev { get; set; }
+        public double? Min { get; set; }
+        public double? Max { get; set; }
+        public double? Range { get { return Max - Min; } }
+        public double? Mean { get; set; }
+        public double? StdDev { get; set; }
     }
 }

@@ -313,10 +313,10 @@ namespace LogFileViewer.Models
                 _lastDirectory = logDirectory;
 
             TransferLogCSVLoader csvLoader = new TransferLogCSVLoader(new string[] { @"c:\oxford", _lastDirectory });
-            // Notifications stay suppressed while the list is refilled, so bound views see one
-            // refresh rather than one per entry.
-            LogEntries.SuppressNotification = true;
+            // The list is cleared before notifications are suppressed, so an empty range still
+            // empties bound views; the refill then gives one refresh rather than one per entry.
             LogEntries.Clear();
+            LogEntries.SuppressNotification = true;
 
             foreach(TransferLogEntry entry in csvLoader.Load(StartTime.Value, EndTime.Value))
             {
