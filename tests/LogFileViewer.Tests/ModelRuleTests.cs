@@ -34,6 +34,18 @@ namespace LogFileViewer.Tests
             Assert.Empty(new PlotRequest("RF Power", code, "", "", "").Selections());
         }
 
+        // Text when neither the first nor the last value is a number and one is not blank.
+        [Theory]
+        [InlineData(",Open,Closed", true)]
+        [InlineData(",Open,1.5", false)]
+        public void ProcessParameter_IsTextFromItsValues(string values, bool text)
+        {
+            var parameter = new ProcessParameter(null, null, "", 1);
+            parameter.Values.AddRange(values.Split(','));
+
+            Assert.Equal(text, parameter.TextField);
+        }
+
         [Fact]
         public void FilterOptions_SetFiltersChecksOnlyTheGivenValuesAndReportsOnce()
         {

@@ -41,7 +41,8 @@ namespace LogFileViewer.Controls
         public BooleanParameterModel HasPlots { get; private set; }
 
         /// <summary>
-        /// How tolerances are drawn with each new plot; chosen on the process view.
+        /// How tolerances are drawn with each new plot whose request gives no tolerance mode;
+        /// chosen on the process view.
         /// </summary>
         public static GraphToleranceEnum ToleranceLogType { get; set; }
 
@@ -70,7 +71,8 @@ namespace LogFileViewer.Controls
             {
                 old.PlotRequested -= graph.PlotRequested;
                 old.ParameterRemoved -= graph.ParameterRemoved;
-                old.DataLoaded -= graph.DataChanged;
+                old.DataLoadStarted -= graph.DataLoadStarted;
+                old.DataLoaded -= graph.DataLoaded;
                 old.AfterDataUpdate -= graph.DataChanged;
             }
 
@@ -79,7 +81,8 @@ namespace LogFileViewer.Controls
             {
                 run.PlotRequested += graph.PlotRequested;
                 run.ParameterRemoved += graph.ParameterRemoved;
-                run.DataLoaded += graph.DataChanged;
+                run.DataLoadStarted += graph.DataLoadStarted;
+                run.DataLoaded += graph.DataLoaded;
                 run.AfterDataUpdate += graph.DataChanged;
             }
         }
@@ -102,24 +105,78 @@ namespace LogFileViewer.Controls
             }));
         }
 
+        /// <summary>
+        /// Traces that no load has refilled still hold an earlier load's parameter of the name.
+        /// </summary>
         private void ParameterRemoved(object sender, ProcessParameterSelectedForRemovalEventArgs e)
         {
             if (e.Graph != GraphNumber) return;
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                Remove(e.Parameter);
+                foreach (var parameter in Plotted().Where(p => p.Field.Name == e.Parameter.Field.Name))
+                    Remove(parameter);
                 Redraw();
             }));
         }
 
         /// <summary>
-        /// A load of several runs keeps the traces of the runs before it.
+        /// Before a load that updates the graphs, the destination graph takes copies of the
+        /// source graph's traces, so the previous run stays in view.
+        /// </summary>
+        private void DataLoadStarted(object sender, EventArgs e)
+        {
+            Dispatcher.Invoke(new Action(() =>
+            {
+                var run = Log;
+                if (run.MultiRun || !run.CopyGraphOnLoad.Value || run.CopyDestinationGraph.Value != GraphNumber || !Updates(run)) return;
+                foreach (var source in ((Panel)Parent).Children.OfType<ProcessGraph>().Where(g => g.GraphNumber == run.CopySourceGraph.Value))
+                    foreach (var series in source.Plotter.Model.Series.OfType<ExtLineSeries>().ToList())
+                        AddTrace(series, series.Title.Substring(0, series.Title.LastIndexOf(',')), null);
+                Redraw();
+            }));
+        }
+
+        /// <summary>
+        /// The first run of a batch starts from its own traces. A load that updates the graphs
+        /// keeps one trace tied to the run per parameter, axis and value type; the others, left by
+        /// a batch's earlier runs, go. With Add graphs on load they all keep their points instead,
+        /// and a new trace, named as a multi-run view names them, takes the new data.
+        /// </summary>
+        private void DataLoaded(object sender, EventArgs e)
+        {
+            Dispatcher.Invoke(new Action(() =>
+            {
+                var run = Log;
+                if (run.MultiRun && run.FirstRun)
+                {
+                    Plotter.Model.Series.Clear();
+                    Plotter.Model.Annotations.Clear();
+                    Redraw();
+                }
+                if (run.MultiRun || !Updates(run)) return;
+                var add = run.AddGraphsOnLoad.Value;
+                var tied = Plotter.Model.Series.OfType<LineSeries>().Where(s => PlottedParameter(s) != null).GroupBy(Shows).ToList();
+                foreach (var series in tied.SelectMany(g => g.Skip(1)))
+                    if (add) Tie(series, null); else Plotter.Model.Series.Remove(series);
+                if (add)
+                    foreach (var series in tied.Select(g => g.First()).OfType<ExtLineSeries>())
+                    {
+                        AddTrace(series, string.Format("{0},{1},{2}", GraphNumber, series.YAxisKey, series.Parameter.Field.Name), series.Parameter);
+                        series.Parameter = null;
+                    }
+            }));
+            DataChanged(sender, e);
+        }
+
+        /// <summary>
+        /// A load of several runs keeps the traces of the runs before it, and a load that does not
+        /// update the graphs keeps what they show.
         /// </summary>
         private void DataChanged(object sender, EventArgs e)
         {
             Dispatcher.Invoke(new Action(() =>
             {
-                if (Log.MultiRun) return;
+                if (Log.MultiRun || !Updates(Log)) return;
                 foreach (var series in Plotter.Model.Series.OfType<LineSeries>())
                     Fill(series);
                 foreach (var parameter in Plotter.Model.Annotations.Select(a => a.Tag as ProcessParameter).Where(p => p != null).Distinct().ToList())
@@ -134,7 +191,8 @@ namespace LogFileViewer.Controls
         /// <summary>
         /// A text parameter is shown as a vertical line at each change of its text. A numeric one
         /// gets a series per value the mode asks for, on the right axis for a right-axis selection,
-        /// and the tolerance lines or band around its set value.
+        /// and the tolerance lines or band around its set value, as the selection asks or else as
+        /// chosen on the process view.
         /// </summary>
         private void Plot(ProcessParameter parameter, PlotRequest.GraphSelection selection)
         {
@@ -145,6 +203,7 @@ namespace LogFileViewer.Controls
                 return;
             }
 
+            var tolerances = selection.TolMode != GraphToleranceEnum.NoTolerances ? selection.TolMode : ToleranceLogType;
             var axis = selection.Axis ? "Right" : "Left";
             var types = new List<string>();
             switch (selection.Mode)
@@ -154,7 +213,7 @@ namespace LogFileViewer.Controls
                 case GraphModeEnum.DiffSVMV: types.Add("Diff"); break;
                 case GraphModeEnum.Derivative: types.Add("Derivative"); break;
             }
-            if (ToleranceLogType == GraphToleranceEnum.ToleranceLines)
+            if (tolerances == GraphToleranceEnum.ToleranceLines)
             {
                 types.Add("Upper");
                 types.Add("Lower");
@@ -171,7 +230,7 @@ namespace LogFileViewer.Controls
                 Plotter.Model.Series.Add(series);
                 Fill(series);
             }
-            if (ToleranceLogType == GraphToleranceEnum.ToleranceBand)
+            if (tolerances == GraphToleranceEnum.ToleranceBand)
             {
                 var band = new AreaSeries { Title = title + ",Band", YAxisKey = axis, Tag = parameter };
                 Plotter.Model.Series.Add(band);
@@ -205,6 +264,55 @@ namespace LogFileViewer.Controls
         }
 
         /// <summary>
+        /// A series without a parameter keeps its points.
+        /// </summary>
+        private static void Tie(Series series, ProcessParameter parameter)
+        {
+            var line = series as ExtLineSeries;
+            if (line != null) line.Parameter = parameter; else series.Tag = parameter;
+        }
+
+        /// <summary>
+        /// What a series tied to the run shows: its parameter, axis and value type.
+        /// </summary>
+        private static string Shows(LineSeries series)
+        {
+            return string.Join(",", PlottedParameter(series).Field.Name, series.YAxisKey, series.Title.Substring(series.Title.LastIndexOf(',') + 1));
+        }
+
+        /// <summary>
+        /// The parameters plotted on this graph, as series or annotations.
+        /// </summary>
+        private List<ProcessParameter> Plotted()
+        {
+            return Plotter.Model.Series.Select(PlottedParameter)
+                .Concat(Plotter.Model.Annotations.Select(a => a.Tag as ProcessParameter))
+                .Where(p => p != null).Distinct().ToList();
+        }
+
+        /// <summary>
+        /// A trace of the same values, axis and style, with the points the given one has now; with
+        /// a parameter it follows the run, without one it keeps them.
+        /// </summary>
+        private void AddTrace(ExtLineSeries series, string title, ProcessParameter parameter)
+        {
+            var trace = ProcessGraphStreamer.CreateNewSeries(title, series.Title.Substring(series.Title.LastIndexOf(',') + 1), Plotter.Model.Series, series.IsTolerance, true, 3, series.DerivativeWindow);
+            trace.Parameter = parameter;
+            trace.YAxisKey = series.YAxisKey;
+            trace.LineStyle = series.LineStyle;
+            trace.Points.AddRange(series.Points);
+            Plotter.Model.Series.Add(trace);
+        }
+
+        /// <summary>
+        /// Whether a load that is not multi-run refills or adds to the graphs.
+        /// </summary>
+        private static bool Updates(ProcessRun run)
+        {
+            return run.UpdateGraphsOnLoad.Value || run.AddGraphsOnLoad.Value;
+        }
+
+        /// <summary>
         /// Recomputes a series' points from the run. The type after the title's last comma says
         /// which values it shows. Loaded traces have no parameter and keep their stored points.
         /// </summary>
@@ -215,7 +323,7 @@ namespace LogFileViewer.Controls
 
             var line = series as ExtLineSeries;
             parameter = Current(parameter);
-            if (line != null) line.Parameter = parameter; else series.Tag = parameter;
+            Tie(series, parameter);
             var type = series.Title.Substring(series.Title.LastIndexOf(',') + 1);
             var points = Values(parameter).Where(v => !double.IsNaN(v.Item2)).ToList();
             float upper = parameter.Tolerance.UpperBand.Value, lower = parameter.Tolerance.LowerBand.Value;
@@ -295,11 +403,8 @@ namespace LogFileViewer.Controls
         {
             if (Log != null)
             {
-                var parameters = Plotter.Model.Series.Select(PlottedParameter)
-                    .Concat(Plotter.Model.Annotations.Select(a => a.Tag as ProcessParameter))
-                    .Where(p => p != null).Distinct().ToList();
-                foreach (var parameter in parameters)
-                    Log.RemoveGraphParameter(GraphNumber, parameter);
+                foreach (var parameter in Plotted())
+                    Log.RemoveGraphParameter(GraphNumber, Current(parameter));
             }
             Plotter.Model.Series.Clear();
             Plotter.Model.Annotations.Clear();

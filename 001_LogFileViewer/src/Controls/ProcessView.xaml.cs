@@ -738,12 +738,11 @@ namespace LogFileViewer.Controls
 
                 // The first value is tried, then the last one, because a column may start or end
                 // blank. Either one parsing with the invariant culture makes the parameter
-                // numeric. Note that TextField is set as a side effect.
+                // numeric, as ProcessParameter.TextField decides.
                 var result = double.TryParse(parameter.Values[0], NumberStyles.Any, CultureInfo.InvariantCulture, out value);
 
                 if (result)
                 {
-                    parameter.TextField = false;
                     return PlotType.Plottable;
                 }
 
@@ -751,7 +750,6 @@ namespace LogFileViewer.Controls
 
                 if (result)
                 {
-                    parameter.TextField = false;
                     return PlotType.Plottable;
                 }
 
@@ -768,7 +766,6 @@ namespace LogFileViewer.Controls
                     }
                     if (string.IsNullOrWhiteSpace(v) == false)
                     {
-                        parameter.TextField = true;
                         return PlotType.Annotatable;
                     }
                 }
@@ -1067,7 +1064,7 @@ namespace LogFileViewer.Controls
                                 Tag = n,
                                 IsCheckable = true,
                                 IsChecked = IsOnGraph(n, false),
-                                IsEnabled = IsOnGraph(n, true)
+                                IsEnabled = (!IsOnGraph(n, true))
                             };
                             menu.Items.Add(item);
                             break;

@@ -10,8 +10,8 @@ namespace LogFileViewer.Models
     /// order the step and data lines carry their values. A definition is
     /// "Name,Format,ReadModes,SetModes": the name with '_' for spaces, a printf-style display
     /// format, and the run modes in which the value is read and set, as hexadecimal RunMode bits.
-    /// For example, "0000Ch00000Step_Time,%d,7FFF,0 RF_Power,%.1f,3,3" gives hundredths of a
-    /// second and the fields "Step Time" and "RF Power".
+    /// For example, "0000Ch00000RF_Power,%.1f,3,3 Pressure,%.2f,3,0" gives hundredths of a
+    /// second and the fields "RF Power" and "Pressure"; ProcessRun adds the step time itself.
     /// </summary>
     public class ProcessLogFields
     {

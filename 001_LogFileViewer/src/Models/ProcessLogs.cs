@@ -697,6 +697,13 @@ using DRADANIX.DebugLogging;
                 if (OnDisplayRequested != null)
                     OnDisplayRequested(this, e);
             };
+            // A selection file chosen on the Step Data page joins those of View Batch and View
+            // Multiple.
+            DisplayLog.SelectionFileChosen += (sender, filename) =>
+            {
+                RecentViewBatchFiles.Add(filename);
+                RecentViewBatchFiles.Save(RecentViewBatch);
+            };
 
             // Settings from previous run
             int chamber = 1;
@@ -997,10 +1004,11 @@ using DRADANIX.DebugLogging;
 
         /// <summary>
         /// Loads every item into the same display run, with the multi-run flag and a parameter
-        /// selection file.
+        /// selection file; the first item starts the batch.
         /// </summary>
         public void Display(IEnumerable<ProcessLogEntry> items, bool continuousLoad, string filename)
         {
+            bool first = true;
             foreach (ProcessLogEntry item in items)
             {
                 ProcessLogEntry recipe;
@@ -1018,7 +1026,8 @@ using DRADANIX.DebugLogging;
                     step = null;
                 }
                 // This will actually be for a specific run/record...
-                DisplayLog.Load(recipe, step, continuousLoad, false, true, filename);
+                DisplayLog.Load(recipe, step, continuousLoad, false, true, filename, first);
+                first = false;
             }
         }
 

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using System.Windows.Threading;
 using DRADANIX.ParameterModels.Models;
 
@@ -66,6 +68,18 @@ namespace LogFileViewer.Models
             get { return _tolerance ?? (_tolerance = new ToleranceBand()); }
         }
 
-        public bool TextField { get; set; }
+        /// <summary>
+        /// Text rather than a number: neither the first nor the last value is a number (invariant
+        /// culture) and one of the first ten is not blank.
+        /// </summary>
+        public bool TextField
+        {
+            get
+            {
+                double number;
+                Func<string, bool> isNumber = v => double.TryParse(v, NumberStyles.Any, CultureInfo.InvariantCulture, out number);
+                return Values.Count > 0 && !isNumber(Values[0]) && !isNumber(Values[Values.Count - 1]) && Values.Take(10).Any(v => !string.IsNullOrWhiteSpace(v));
+            }
+        }
     }
 }

@@ -71,12 +71,19 @@ namespace LogFileViewer.Models
             // A list box shows -1 while its items are replaced; the index stays on a parameter.
             SelectedParameter = new IntParameterModel(0) { Min = 0 };
             SelectedParameter.ValueChanged += (sender, e) => UpdateActiveParameter();
+            UpdateGraphsOnLoad = new BooleanParameterModel(true);
+            AddGraphsOnLoad = new BooleanParameterModel(false);
+            CopyGraphOnLoad = new BooleanParameterModel(false);
+            CopySourceGraph = new IntParameterModel(1) { Min = 1, Max = 4 };
+            CopyDestinationGraph = new IntParameterModel(1) { Min = 1, Max = 4 };
             LoadParameterGraphSelection = new RelayCommand("Load Parameter Graph Selection", o =>
             {
                 string filename = o as string ?? AskForSelectionFile();
                 if (filename == null)
                     return;
                 ApplySelection(filename);
+                if (SelectionFileChosen != null)
+                    SelectionFileChosen(this, filename);
                 if (OnDisplayRequested != null)
                     OnDisplayRequested(this, new PageRequestEventArgs(PageRequestEventArgs.PageRequest.GraphPage, null));
             });
@@ -96,6 +103,10 @@ namespace LogFileViewer.Models
         public event EventHandler RowSelected;
         public event EventHandler<PlotRequest> PlotRequested;
         public event EventHandler<ProcessParameterSelectedForRemovalEventArgs> ParameterRemoved;
+        /// <summary>
+        /// Load Parameter Graph Selection applied this file, to be kept in the recent list.
+        /// </summary>
+        public event EventHandler<string> SelectionFileChosen;
 
         #endregion
 
@@ -144,6 +155,21 @@ namespace LogFileViewer.Models
         /// of the earlier runs.
         /// </summary>
         public bool MultiRun { get; private set; }
+        /// <summary>
+        /// The last load was the first run of a batch, so the graphs start from its own traces.
+        /// </summary>
+        public bool FirstRun { get; private set; }
+
+        /// <summary>
+        /// The Step Data options for the graphs on a load that is not multi-run: refill them with
+        /// the new data, add the new data as further traces, and first copy the source graph's
+        /// traces onto the destination graph (1 to 4).
+        /// </summary>
+        public BooleanParameterModel UpdateGraphsOnLoad { get; private set; }
+        public BooleanParameterModel AddGraphsOnLoad { get; private set; }
+        public BooleanParameterModel CopyGraphOnLoad { get; private set; }
+        public IntParameterModel CopySourceGraph { get; private set; }
+        public IntParameterModel CopyDestinationGraph { get; private set; }
 
         /// <summary>
         /// The index into Parameters of the parameter the view works on.
@@ -161,22 +187,25 @@ namespace LogFileViewer.Models
         /// Loads synchronously on the calling thread. A null step loads the whole recipe, and a
         /// continuous load reads from the step to the recipe's end and then follows the file as
         /// it grows, until the next load. Rows are built only for a displayed or multi-run load,
-        /// and a displayed continuous load selects each new step's row. A parameter selection file
+        /// and a displayed continuous load selects each new step's row. A load that is not
+        /// multi-run keeps each parameter's graph selection by name. A parameter selection file
         /// is applied once the data are in.
         /// </summary>
-        public void Load(ProcessLogEntry recipe, ProcessStepDataEntry step, bool continuousLoad, bool display, bool multiRun, string parameterSelectionFile)
+        public void Load(ProcessLogEntry recipe, ProcessStepDataEntry step, bool continuousLoad, bool display, bool multiRun, string parameterSelectionFile, bool firstRun = false)
         {
             // A new generation stops the following of the previous load.
             int generation = Interlocked.Increment(ref _generation);
             lock (_locker)
             {
                 IsBusy.Value = true;
-                Raise(DataLoadStarted);
 
                 ProcessLogEntry start = step ?? recipe;
                 Recipe = recipe;
                 MultiStepLoad = step == null || continuousLoad;
                 MultiRun = multiRun;
+                FirstRun = firstRun;
+                Raise(DataLoadStarted);
+                ProcessParameterList previous = Parameters;
                 LoadRecord = new LoadRecord(recipe, step, MultiStepLoad, continuousLoad);
                 RunMode = ModeOf(recipe.EntryType);
                 Parameters = new ProcessParameterList();
@@ -209,6 +238,13 @@ namespace LogFileViewer.Models
                 {
                     ExceptionManager.Publish(ex);
                 }
+                if (!multiRun)
+                    foreach (ProcessParameter p in Parameters)
+                    {
+                        ProcessParameter old = previous.GetParameter(p.Field.Name);
+                        if (old != null)
+                            p.Selected.Value = old.Selected.Value;
+                    }
 
                 if (_annotations != null)
                     _annotations.Clear();
@@ -311,9 +347,10 @@ namespace LogFileViewer.Models
 
         /// <summary>
         /// The first line read is the recipe or step line of the entry loaded. A load that began
-        /// on an endpoint step reads only endpoint steps and their 'Q' data; any other load reads
-        /// only ordinary steps and their 'O' data. Layout lines after the start are not applied,
-        /// so every row keeps the columns it started with.
+        /// on an endpoint step reads only endpoint steps and their 'Q' data, and a single one ends
+        /// at the next ordinary step; any other load reads only ordinary steps and their 'O' data.
+        /// Layout lines after the start are not applied, so every row keeps the columns it
+        /// started with.
         /// </summary>
         private void ReadLine(string line, List<ProcessRow> rows)
         {
@@ -330,7 +367,7 @@ namespace LogFileViewer.Models
                 return;
             }
 
-            if (letter == 'P' || (_endpoint && isStep && letter != 'E'))
+            if (letter == 'P' || (_endpoint && isStep && letter != 'E' && !MultiStepLoad))
                 _ended = true;
             else if (isStep && (letter == 'E') == _endpoint)
             {
