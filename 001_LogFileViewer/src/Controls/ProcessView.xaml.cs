@@ -731,45 +731,12 @@ namespace LogFileViewer.Controls
         //Determines if a Parameter is in an appropriate form for graph plotting. The return value is an enumerated type which indcates the type of graphabilty
         private PlotType IsGraphable(string parameterName)
         {
+            // ProcessParameter decides numeric or text from the values.
             var parameter = Log.Parameters.GetParameter(parameterName);
-            if (parameter != null && parameter.Values.Count > 0)
-            {
-                double value;
-
-                // The first value is tried, then the last one, because a column may start or end
-                // blank. Either one parsing with the invariant culture makes the parameter
-                // numeric, as ProcessParameter.TextField decides.
-                var result = double.TryParse(parameter.Values[0], NumberStyles.Any, CultureInfo.InvariantCulture, out value);
-
-                if (result)
-                {
-                    return PlotType.Plottable;
-                }
-
-                result = double.TryParse(parameter.Values[parameter.Values.Count - 1], NumberStyles.Any, CultureInfo.InvariantCulture, out value);
-
-                if (result)
-                {
-                    return PlotType.Plottable;
-                }
-
-                // Only the first ten values are inspected. Any non-blank text among them makes the
-                // parameter annotatable rather than plottable.
-                var count = 0;
-
-                foreach (var v in parameter.Values)
-                {
-                    count++;
-                    if (count > 10)
-                    {
-                        break;
-                    }
-                    if (string.IsNullOrWhiteSpace(v) == false)
-                    {
-                        return PlotType.Annotatable;
-                    }
-                }
-            }
+            if (parameter != null && parameter.IsNumeric)
+                return PlotType.Plottable;
+            if (parameter != null && parameter.TextField)
+                return PlotType.Annotatable;
             return PlotType.NotPlottable;
         }
 

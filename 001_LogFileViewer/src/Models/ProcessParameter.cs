@@ -69,17 +69,25 @@ namespace LogFileViewer.Models
         }
 
         /// <summary>
-        /// Text rather than a number: neither the first nor the last value is a number (invariant
-        /// culture) and one of the first ten is not blank.
+        /// The first value is tried, then the last one, because a column may start or end blank.
+        /// Either one parsing with the invariant culture makes the parameter numeric.
         /// </summary>
-        public bool TextField
+        public bool IsNumeric
         {
             get
             {
                 double number;
                 Func<string, bool> isNumber = v => double.TryParse(v, NumberStyles.Any, CultureInfo.InvariantCulture, out number);
-                return Values.Count > 0 && !isNumber(Values[0]) && !isNumber(Values[Values.Count - 1]) && Values.Take(10).Any(v => !string.IsNullOrWhiteSpace(v));
+                return Values.Count > 0 && (isNumber(Values[0]) || isNumber(Values[Values.Count - 1]));
             }
+        }
+
+        /// <summary>
+        /// Text rather than a number: not numeric, and one of the first ten values is not blank.
+        /// </summary>
+        public bool TextField
+        {
+            get { return !IsNumeric && Values.Take(10).Any(v => !string.IsNullOrWhiteSpace(v)); }
         }
     }
 }
