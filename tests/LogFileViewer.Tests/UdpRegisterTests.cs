@@ -62,6 +62,10 @@ namespace LogFileViewer.Tests
         {
             var registers = new ChamberHandOffRegisters();
             var events = Record(registers);
+            registers.Read(Packet());
+            // The first packet's result, Nothing, replaces NotCommunicating.
+            Assert.Equal("Result,Changed", string.Join(",", events));
+            events.Clear();
 
             registers.Read(PacketWith(index, 1));
             registers.Read(PacketWith(index, 1));
@@ -108,6 +112,9 @@ namespace LogFileViewer.Tests
         {
             var registers = new ChamberHandOffRegisters();
             registers.BeforeNextSend();
+            var stream = new MemoryStream();
+            registers.Write(new BinaryWriter(stream));
+            Assert.Equal(1, stream.ToArray()[7]);
 
             for (int round = 0; round < 2; round++)
             {
@@ -145,6 +152,11 @@ namespace LogFileViewer.Tests
             Assert.Equal(TransferState.NotOkForTransfer, registers.TransferMode);
             Assert.False(registers.TransferReady || registers.InEmulationMode || registers.ServiceModeLoadHardwareChanged);
             Assert.True(registers.LidOpen);
+
+            // The same packet after a reconnect reports every value again.
+            var events = Record(registers);
+            registers.Read(Packet(1, 2, 1, 1, 0, 1, 1, 0, 0));
+            Assert.Equal(new[] { "Command", "Result", "Mode", "Ready", "Lid", "Changed" }, events);
         }
     }
 }

@@ -26,7 +26,7 @@ namespace DRADANIX.Common.Collections
         {
             if (_maxCapacity > -1)
             {
-                while ((addOne ? Count+1 : Count)> _maxCapacity)
+                while (Count > 0 && (addOne ? Count+1 : Count)> _maxCapacity)
                 {
                     RemoveAt(0);
                 }

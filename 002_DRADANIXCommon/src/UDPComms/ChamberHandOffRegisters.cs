@@ -12,7 +12,7 @@ namespace DRADANIX.Common.UDPComms
     {
         private const int BufferSize = 100;
 
-        private byte[] _inBuffer = new byte[BufferSize];
+        private byte[] _inBuffer = NotCommunicatingBuffer(false);
 
         private readonly byte[] _outBuffer = new byte[BufferSize];
 
@@ -109,6 +109,20 @@ namespace DRADANIX.Common.UDPComms
             this.InEmulationMode = false;
             this.ServiceModeLoadHardwareChanged = false;
             this.LidOpen = true;
+            // The next packet is compared with this reset state, so what it changes raises events.
+            this._inBuffer = NotCommunicatingBuffer(true);
+        }
+
+        /// <summary>
+        /// The received bytes that match the state before the first packet (lid closed) or after a
+        /// disconnect (lid open): result NotCommunicating, everything else zero.
+        /// </summary>
+        private static byte[] NotCommunicatingBuffer(bool lidOpen)
+        {
+            byte[] buffer = new byte[BufferSize];
+            buffer[1] = (byte)CommandResults.NotCommunicating;
+            buffer[8] = (byte)(lidOpen ? 1 : 0);
+            return buffer;
         }
 
         /// <summary>
@@ -172,8 +186,10 @@ namespace DRADANIX.Common.UDPComms
         /// </summary>
         public override void BeforeNextSend()
         {
-            // The counter cycles 0 to 199 and then wraps to 0.
+            // The counter cycles 0 to 199 and then wraps to 0. It goes out in byte 7 for the peer
+            // to echo.
             this._counter = (byte)((this._counter + 1) % 200);
+            this._outBuffer[7] = this._counter;
         }
 
         public CommandResults CommandResult

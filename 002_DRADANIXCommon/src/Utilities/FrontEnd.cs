@@ -41,6 +41,12 @@ namespace DRADANIX.Common.Utilities
                     if (res) _hostMutex.ReleaseMutex();
                     res = !res;
                 }
+                catch (AbandonedMutexException)
+                {
+                    // The host ended without releasing it, so this wait now owns it: not running.
+                    _hostMutex.ReleaseMutex();
+                    res = false;
+                }
                 catch // don't really care at this point, could be already released
                 {
                     res = false;

@@ -81,10 +81,11 @@ namespace DRADANIX.ParameterModels.Models
 
         /// <summary>
         /// Parses fields in order into the existing elements; extra fields are ignored and elements
-        /// beyond the last field keep their values.
+        /// beyond the last field keep their values. ValueChanged is raised when the text changed.
         /// </summary>
         public bool TryParse(string input)
         {
+            string before = ToString();
             bool success = true;
             string[] parts = input.Split(';');
 
@@ -102,6 +103,7 @@ namespace DRADANIX.ParameterModels.Models
                 i++;
             }
 
+            if (ToString() != before) ValueChanged?.Invoke(this, EventArgs.Empty);
             return success;
         }
 

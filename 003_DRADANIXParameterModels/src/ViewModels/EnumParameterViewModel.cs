@@ -55,7 +55,7 @@ namespace DRADANIX.ParameterModels.ViewModels
 
                 // A member name is tried first, case-insensitively, then a readable label; text
                 // matching neither leaves the value unchanged.
-                if(Enum.IsDefined(enumType, value))
+                if (Array.Exists(Enum.GetNames(enumType), name => string.Equals(name, value, StringComparison.OrdinalIgnoreCase)))
                     Value = (TEnumType)Enum.Parse(enumType, value, true);
                 else
                 {
