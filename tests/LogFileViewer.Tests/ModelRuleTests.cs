@@ -113,18 +113,46 @@ namespace LogFileViewer.Tests
             Assert.Equal(2, instance.Alarms.Count);
         }
 
+        private static Func<ProcessLogRecipe, bool> RecipeFilter(SimpleFilterViewModel simple)
+        {
+            var recipe = Expression.Parameter(typeof(ProcessLogRecipe));
+            var create = typeof(AdvancedSearchModel).GetMethod("CreateFilter", BindingFlags.NonPublic | BindingFlags.Instance).MakeGenericMethod(typeof(ProcessLogRecipe));
+
+            var body = (Expression)create.Invoke(FormatterServices.GetUninitializedObject(typeof(AdvancedSearchModel)), new object[] { recipe, new FilterViewModel { SimpleFilter = simple } });
+            return Expression.Lambda<Func<ProcessLogRecipe, bool>>(body, recipe).Compile();
+        }
+
         [Fact]
         public void AdvancedSearch_IsNullTestsTheMember()
         {
-            var recipe = Expression.Parameter(typeof(ProcessLogRecipe));
-            var filter = new FilterViewModel { SimpleFilter = new SimpleFilterViewModel { Member = "Batch", Operator = FilterOperator.IsNull } };
-            var create = typeof(AdvancedSearchModel).GetMethod("CreateFilter", BindingFlags.NonPublic | BindingFlags.Instance).MakeGenericMethod(typeof(ProcessLogRecipe));
-
-            var body = (Expression)create.Invoke(FormatterServices.GetUninitializedObject(typeof(AdvancedSearchModel)), new object[] { recipe, filter });
-            var isNull = Expression.Lambda<Func<ProcessLogRecipe, bool>>(body, recipe).Compile();
+            var isNull = RecipeFilter(new SimpleFilterViewModel { Member = "Batch", Operator = FilterOperator.IsNull });
 
             Assert.True(isNull(new ProcessLogRecipe()));
             Assert.False(isNull(new ProcessLogRecipe { Batch = "B1" }));
+        }
+
+        // Equal takes the whole day; a second date narrows the range from the first.
+        [Theory]
+        [InlineData(FilterOperator.IsEqualTo, null, "2024-03-05 12:00", true)]
+        [InlineData(FilterOperator.IsEqualTo, "2024-03-06", "2024-03-05 12:00", true)]
+        [InlineData(FilterOperator.IsNotEqualTo, "2024-03-06", "2024-03-07 12:00", true)]
+        public void AdvancedSearch_DateFilters(FilterOperator op, string second, string logTime, bool matches)
+        {
+            var filter = RecipeFilter(new SimpleFilterViewModel
+                                          {
+                                              Member = "LogTime",
+                                              Operator = op,
+                                              Value = new DateTime(2024, 3, 5),
+                                              SecondValue = second == null ? null : (object)DateTime.Parse(second)
+                                          });
+
+            Assert.Equal(matches, filter(new ProcessLogRecipe { LogTime = DateTime.Parse(logTime) }));
+        }
+
+        [Fact]
+        public void AdvancedSearch_AFilterThatCannotBeBuiltFailsTheSearch()
+        {
+            Assert.Throws<TargetInvocationException>(() => RecipeFilter(new SimpleFilterViewModel { Member = "Batch", Operator = FilterOperator.IsLessThan, Value = "B1" }));
         }
 
         [Theory]

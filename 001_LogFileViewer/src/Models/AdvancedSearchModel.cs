@@ -75,6 +75,8 @@ namespace LogFileViewer.Models
                 {
                     var property = typeof(ParameterType).GetProperty(model.SimpleFilter.Member);
                     var me = Expression.Property(pe, property);
+                    // A date is built by the date rules in the catch below, where equal means the whole day.
+                    if (model.SimpleFilter.Value is DateTime) throw new NotSupportedException();
                     var constant = Expression.Constant(model.SimpleFilter.Value is ProcessLogEntry.LogEntryType ? (int)model.SimpleFilter.Value : model.SimpleFilter.Value);
                     switch (model.SimpleFilter.Operator)
                     {
@@ -126,6 +128,8 @@ namespace LogFileViewer.Models
                 }
                 catch
                 {
+                    // Only a date has rules of its own; any other filter that cannot be built fails the search.
+                    if (!(model.SimpleFilter.Value is DateTime)) throw;
                     var property = typeof(ParameterType).GetProperty(model.SimpleFilter.Member);
                     var me = Expression.Property(pe, property);
                     Expression exp1 = null;
@@ -140,7 +144,8 @@ namespace LogFileViewer.Models
                         if (model.SimpleFilter.Operator == FilterOperator.IsEqualTo)
                         {
                             var midnight = Expression.Constant(new DateTime(dt.Year, dt.Month, dt.Day, 0, 0, 0, DateTimeKind.Local));
-                            exp1 = Expression.AndAlso(Expression.GreaterThanOrEqual(me, midnight), Expression.LessThanOrEqual(me, constant));
+                            var endOfDay = Expression.Constant(new DateTime(dt.Year, dt.Month, dt.Day, 23, 59, 59, DateTimeKind.Local));
+                            exp1 = Expression.AndAlso(Expression.GreaterThanOrEqual(me, midnight), Expression.LessThanOrEqual(me, endOfDay));
                         }
                         else
                         {
@@ -151,6 +156,9 @@ namespace LogFileViewer.Models
                                     break;
                                 case FilterOperator.IsLessThanOrEqualTo:
                                     testFilter = Expression.LessThanOrEqual(me, constant);
+                                    break;
+                                case FilterOperator.IsNotEqualTo:
+                                    testFilter = Expression.NotEqual(me, constant);
                                     break;
                                 case FilterOperator.IsGreaterThanOrEqualTo:
                                     testFilter = Expression.GreaterThanOrEqual(me, constant);
@@ -164,7 +172,8 @@ namespace LogFileViewer.Models
                         if (model.SimpleFilter.SecondValue is DateTime)
                         {
                             dt = (DateTime)model.SimpleFilter.SecondValue;
-                            if (dt.Kind != DateTimeKind.Local) dt = dt.ToLocalTime();
+                            if (dt.Kind != DateTimeKind.Local && dt.Kind != DateTimeKind.Unspecified) dt = dt.ToLocalTime();
+                            else if (dt.Kind == DateTimeKind.Unspecified) dt = DateTime.SpecifyKind(dt, DateTimeKind.Local);
                             var constant2 = Expression.Constant(dt);
                             DateTime endday;
                             switch (model.SimpleFilter.Operator)
@@ -182,7 +191,7 @@ namespace LogFileViewer.Models
                                     testFilter = Expression.AndAlso(testFilter, exp1);
                                     break;
                                 case FilterOperator.IsEqualTo:
-                                    if (exp1 != null) testFilter = Expression.Or(testFilter, exp1);
+                                    if (exp1 != null) testFilter = testFilter == null ? exp1 : Expression.Or(testFilter, exp1);
                                     testFilter = exp1 == null ? testFilter : Expression.And(testFilter, exp1);
                                     break;
                                 case FilterOperator.IsNotEqualTo:
@@ -218,48 +227,62 @@ namespace LogFileViewer.Models
 
         private void PerformSearchInThread(object o)
         {
-            var list = o as object[];
-            var recipeModel = list[0] as FilterViewModel;
-            var stepModel = list[1] as FilterViewModel;
+            try
+            {
+                var list = o as object[];
+                var recipeModel = list[0] as FilterViewModel;
+                var stepModel = list[1] as FilterViewModel;
 
-            if (recipeModel == null || stepModel == null) return;
+                if (recipeModel == null || stepModel == null) return;
 
-            ParameterExpression pReicpe, pStep;
+                ParameterExpression pReicpe, pStep;
             
-            pReicpe = Expression.Parameter(typeof(ProcessLogRecipe), "Recipe");
-            pStep = Expression.Parameter(typeof(ProcessLogStep), "Step");
+                pReicpe = Expression.Parameter(typeof(ProcessLogRecipe), "Recipe");
+                pStep = Expression.Parameter(typeof(ProcessLogStep), "Step");
 
-            var system = _access.Systems.Where(y => y.Directory == _directory).FirstOrDefault();
+                var system = _access.Systems.Where(y => y.Directory == _directory).FirstOrDefault();
+                // A folder the indexer has not yet written has nothing to search.
+                if (system == null) return;
 
-            var reps = _access.Recipes.Where(x => x.SystemID == system.Key
-                && x.Chamber == _chamber
-                ).AsQueryable();
+                var reps = _access.Recipes.Where(x => x.SystemID == system.Key
+                    && x.Chamber == _chamber
+                    ).AsQueryable();
 
-            var filter = CreateFilter<ProcessLogRecipe>(pReicpe, recipeModel);
-            if (filter != null)
-            {
-                MethodCallExpression minExp = Expression.Call(typeof(Queryable), "Where", new Type[] { reps.ElementType },
-                    reps.Expression, Expression.Lambda<Func<ProcessLogRecipe, bool>>(filter, pReicpe));
+                var filter = CreateFilter<ProcessLogRecipe>(pReicpe, recipeModel);
+                if (filter != null)
+                {
+                    MethodCallExpression minExp = Expression.Call(typeof(Queryable), "Where", new Type[] { reps.ElementType },
+                        reps.Expression, Expression.Lambda<Func<ProcessLogRecipe, bool>>(filter, pReicpe));
 
-                reps = reps.Provider.CreateQuery<ProcessLogRecipe>(minExp);
+                    reps = reps.Provider.CreateQuery<ProcessLogRecipe>(minExp);
+                }
+
+                var stepsq = from x in _access.Steps
+                             join y in reps on x.Parent equals y.Key
+                             select x;
+
+                filter = CreateFilter<ProcessLogStep>(pStep, stepModel);
+                if (filter != null)
+                {
+                    MethodCallExpression minExp_3 = Expression.Call(typeof(Queryable), "Where", new Type[] { typeof(ProcessLogStep) },
+                        stepsq.Expression, Expression.Lambda<Func<ProcessLogStep, bool>>(filter, pStep));
+
+                    stepsq = stepsq.Provider.CreateQuery<ProcessLogStep>(minExp_3);
+                }
+
+                var recipes = ((IQueryable<ProcessLogStep>)stepsq).Select(x => x.Parent).Distinct().ToList();
+                if (OnRecipeLoadRequest != null) OnRecipeLoadRequest(this, new AdvancedSearchRecipeLoadRequestEventArgs(recipes));
             }
-
-            var stepsq = from x in _access.Steps
-                         join y in reps on x.Parent equals y.Key
-                         select x;
-
-            filter = CreateFilter<ProcessLogStep>(pStep, stepModel);
-            if (filter != null)
+            catch (Exception ex)
             {
-                MethodCallExpression minExp_3 = Expression.Call(typeof(Queryable), "Where", new Type[] { typeof(ProcessLogStep) },
-                    stepsq.Expression, Expression.Lambda<Func<ProcessLogStep, bool>>(filter, pStep));
-
-                stepsq = stepsq.Provider.CreateQuery<ProcessLogStep>(minExp_3);
+                Microsoft.ApplicationBlocks.ExceptionManagement.ExceptionManager.Publish(ex);
+                System.Windows.MessageBox.Show(LogFileViewer.Properties.Resources.LoadOperationFailedMessage,
+                                               LogFileViewer.Properties.Resources.LoadOperationFailedTitle);
             }
-
-            var recipes = ((IQueryable<ProcessLogStep>)stepsq).Select(x => x.Parent).Distinct().ToList();
-            if (OnRecipeLoadRequest != null) OnRecipeLoadRequest(this, new AdvancedSearchRecipeLoadRequestEventArgs(recipes));
-            Searching.Value = false;
+            finally
+            {
+                Searching.Value = false;
+            }
         }
 
         private void PerformSearchCmd(object o)
