@@ -195,6 +195,8 @@ namespace LogFileViewer
         if (Graph2.IsChecked.GetValueOrDefault()) imgCount++;
         if (Graph3.IsChecked.GetValueOrDefault()) imgCount++;
         if (Graph4.IsChecked.GetValueOrDefault()) imgCount++;
+        // With no graph ticked there is nothing to draw, and a 0x0 bitmap cannot be made.
+        if (imgCount == 0) return;
 
         if (Graph1.IsChecked.GetValueOrDefault()) images.Add(G1.GetImage(imageFileExt, imgCount));
         if (Graph2.IsChecked.GetValueOrDefault()) images.Add(G2.GetImage(imageFileExt, imgCount));
@@ -227,7 +229,7 @@ namespace LogFileViewer
             }
           }
         }        
-        // Sizes are truncated to whole pixels at 96 DPI. If no graph is selected the size is 0x0.
+        // Sizes are truncated to whole pixels at 96 DPI.
         var renderTargetBitmap = new RenderTargetBitmap((int)width, (int)height, 96, 96, PixelFormats.Pbgra32);
         renderTargetBitmap.Render(drawingVisual);
         var pngBitmapEncoder = new PngBitmapEncoder();
@@ -488,11 +490,11 @@ namespace LogFileViewer
       {
         if ((e != null) && (e.Selected != null))
         {
-          // Both loading flags are set before the directories change, so the time changes the
-          // reload causes are not synchronised across. They are cleared again only by the
-          // LoadComplete handlers.
-          _loadingProcess = true;
-          _loadingSystem = true;
+          // The loading flags of the logs that exist are set before the directories change, so
+          // the time changes the reload causes are not synchronised across. They are cleared
+          // again by the LoadComplete handlers.
+          _loadingProcess = ProcessLogs != null;
+          _loadingSystem = SystemLogs != null;
 
           if (SystemLogs != null)
             SystemLogs.ChangeLogDirectory(e.Selected.DirectoryName.Value, e.Selected.ToolName.Value);
@@ -510,6 +512,8 @@ namespace LogFileViewer
       }
       catch (Exception ex)
       {
+        // A change that failed may start no load, so no LoadComplete would clear the flags.
+        _loadingProcess = _loadingSystem = false;
         ExceptionManager.Publish(ex);
       }
     }

@@ -246,6 +246,7 @@ namespace LogFileViewer.Tests
         [InlineData("P1a0101", "2023-01-01")]
         [InlineData("", null)]
         [InlineData("P3b", null)]
+        [InlineData("P3b03", null)]
         [InlineData("P3bxx05", null)]
         [InlineData("P3b03yy", null)]
         public void FileEntry_DateFromName(string name, string expected)

@@ -1,8 +1,13 @@
 using System;
+using System.Collections.ObjectModel;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Text;
+using System.Threading;
 using LogFileViewer.Models;
 using OxyPlot;
 using OxyPlot.Series;
@@ -178,6 +183,30 @@ namespace LogFileViewer.Tests
                 series.Add(ProcessGraphStreamer.CreateNewSeries<LineSeries>("Temp", type, series));
 
             Assert.Equal(new[] { "Temp,MV", "Temp #1,MV", "Temp,SV", "Temp #2,MV" }, series.Select(s => s.Title));
+        }
+
+        // A saved series: title, colour, axis line, count-down flag, step time, then points.
+        [Fact]
+        public void GraphFile_SeriesReadsBackItsNameAndPointsInAnyCulture()
+        {
+            var series = new PlotModel().Series;
+            var stored = new ObservableCollection<Series>();
+            var file = new MemoryStream(Encoding.UTF8.GetBytes("1;0;0;False;0\nFalse\n00:00:00\n1.5,2.25\n@\n"));
+            var addData = typeof(ProcessGraphStreamer).GetMethod("AddData", BindingFlags.NonPublic | BindingFlags.Static);
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                addData.Invoke(null, new object[] { new StreamReader(file), "Temp,MV", "255,1,2,3", series, stored, false, 3 });
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            var line = (LineSeries)series.Single();
+            Assert.Equal("Temp,MV", line.Title);
+            Assert.Equal(new[] { new DataPoint(1.5, 2.25) }, line.Points);
         }
 
         [Fact]

@@ -37,6 +37,8 @@ namespace LogFileViewer.Controls
         /// </summary>
         private static void ExpandAndScrollRecursive(Telerik.Windows.Controls.GridView.GridViewDataControl treeListView, object item, IList<object> itemsToExpand)
         {
+            // Ends once every item has been expanded.
+            if (itemsToExpand.Count == 0) return;
             treeListView.ScrollIntoViewAsync(item, f =>
             {
                 treeListView.ExpandHierarchyItem(item);

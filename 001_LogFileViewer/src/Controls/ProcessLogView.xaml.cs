@@ -159,9 +159,9 @@ namespace LogFileViewer.Controls
         /// </summary>
         private void dataPanel_DistinctValuesLoading(object sender, GridViewDistinctValuesLoadingEventArgs e)
         {
-            // Keyed on DisplayIndex, the column's current on-screen position. If the user moves a
-            // column, another column gets these lists.
-            switch (e.Column.DisplayIndex)
+            // Keyed on the column's place in Columns, which moving a column on screen does not
+            // change.
+            switch (dataPanel.Columns.IndexOf(e.Column))
             {
                 case 2: e.ItemsSource = Logs.GetBatchNames(); break;
                 case 3: e.ItemsSource = Logs.GetLotIDs(); break;

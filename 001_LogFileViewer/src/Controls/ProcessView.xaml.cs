@@ -418,15 +418,15 @@ namespace LogFileViewer.Controls
             var colname = col.Header as string;
             if (!string.IsNullOrEmpty(colname))
             {
-                // Parameter names are matched ignoring case. If no name matches, index ends at
-                // Parameters.Count, and that value is still assigned.
+                // Parameter names are matched ignoring case. A column that is no parameter, such as
+                // Type, leaves the selection as it is.
                 var index = 0;
                 for (; index < Log.Parameters.Count; index++)
                     if (string.Compare(Log.Parameters[index].Field.Name, colname, StringComparison.OrdinalIgnoreCase) == 0)
                     {
                         break;
                     }
-                Log.SelectedParameter.Value = index;
+                if (index < Log.Parameters.Count) Log.SelectedParameter.Value = index;
             }
         }
 
@@ -524,7 +524,7 @@ namespace LogFileViewer.Controls
                             }
                         }
 
-                        if (i < log.Count)
+                        if (i > -1 && i < log.Count)
                             SelectRow(log[i]);
                         else
                             EndBusy();
@@ -626,6 +626,8 @@ namespace LogFileViewer.Controls
 
             var log = Log.Rows;
             var i = SelectedRow == null ? 0 : MainGrid.Items.IndexOf(SelectedRow);
+            // Nothing to search from in an empty log or from a row the grid no longer holds.
+            if (log.Count == 0 || i < 0) return;
             var parameter = Log.SelectedParameter.Value;
             var min = SetpointMinus.Value;
             var max = SetpointPlus.Value;
@@ -923,7 +925,8 @@ namespace LogFileViewer.Controls
                     if (!string.IsNullOrEmpty(filename))
                     {
                         // A layout loaded from an explicit file is saved at once into this run's
-                        // own file, so it is restored next time.
+                        // own file, so it is restored next time. It is fully applied by now.
+                        _loading = false;
                         MainGrid_ColumnsSave();
                         // The filter path passes addToMRU as false, so its private snapshot never
                         // appears in the recent list.

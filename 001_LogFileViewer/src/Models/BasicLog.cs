@@ -125,10 +125,8 @@ namespace LogFileViewer.Models
         {
            Log.AddEntry(_name, "Stop previous loading of file [if any]");
 
-            lock (_locker)
-            {
-                _stopLoading = true;
-            }
+            // Set without the lock, which a load holds until it ends; the flag is volatile.
+            _stopLoading = true;
 
             bool stopped;
             // This waits until the running loader has seen _stopLoading and left its loop,
@@ -152,9 +150,9 @@ namespace LogFileViewer.Models
             Log.AddEntry(_name, "Log Filters Changed");
 
             // Filtering runs in the background only after any running load has stopped, so it
-            // works on a stable entry list.
-            StopLoading();
-            ThreadPool.QueueUserWorkItem(o => Filter());
+            // works on a stable entry list. The wait is on the pool thread too, since a load
+            // waits on the UI thread while it holds the lock.
+            ThreadPool.QueueUserWorkItem(o => { StopLoading(); Filter(); });
         }
 
         protected void SetFilters(String filter, String start)
@@ -215,9 +213,10 @@ namespace LogFileViewer.Models
                     // The range runs from the newest file's date to now, or to the file's date if
                     // that is later.
                     EndTime.Value = (DateTime.Now > fileEntry.Date) ? DateTime.Now : fileEntry.Date;
-                    _loadingDates = false;
                 }
             }
+            // Cleared also when no file is found, so the hold ChangeLogDirectory set is released.
+            _loadingDates = false;
         }
 
         protected List<FileEntry> GetFiles()
@@ -274,6 +273,7 @@ namespace LogFileViewer.Models
             ThreadPool.QueueUserWorkItem(o =>
             {
                 byte[] buffer = new byte[BufferSize];
+                char[] chars = new char[Encoding.UTF8.GetMaxCharCount(BufferSize)];
                 String todaysLogFile = file.Filename;
                 // Start the file date with the date in the file name - that way in the event of
                 // overnight roll-over we know exactly what date the log entries should be applied with.
@@ -292,6 +292,7 @@ namespace LogFileViewer.Models
                         using (FileStream fs = new FileStream(todaysLogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                         {
                            Log.AddEntry(_name, "Reading file '{0}'", todaysLogFile);
+                            Decoder decoder = Encoding.UTF8.GetDecoder();
                             line.Clear();
                             LogEntries.SuppressNotification = true;
                             CustomLoadStart();
@@ -340,10 +341,9 @@ namespace LogFileViewer.Models
                                 }
                                 else
                                 {
-                                    // Each 4096-byte block is decoded on its own, so a multi-byte
-                                    // UTF-8 character split across two blocks decodes as
-                                    // replacement characters.
-                                    String str = Encoding.UTF8.GetString(buffer, 0, lengthRead);
+                                    // The decoder keeps the bytes of a multi-byte UTF-8 character
+                                    // split across two blocks until the rest arrives.
+                                    String str = new String(chars, 0, decoder.GetChars(buffer, 0, lengthRead, chars, 0));
                                     // A partial line kept from the previous block is joined to the
                                     // front of this block before splitting.
                                     if (line.Length > 0)
@@ -429,6 +429,8 @@ namespace LogFileViewer.Models
 
                 lock (_locker)
                 {
+                    // Until the finally block, StopLoading waits for this load.
+                    _stoppedLoading = false;
                     // _notLoading stays reset for the whole load and is set again in the finally
                     // block.
                     _notLoading.Reset();
@@ -495,9 +497,12 @@ namespace LogFileViewer.Models
                 this.Invoke(() => { IsBusy.Value = false; IsIdle.Value = true; });
 
                 // Live reading of today's file starts only after the load-complete events, so its
-                // first entries follow the historic ones. The load's callback then waits for it.
-                if (realTimeFile != null)
+                // first entries follow the historic ones. The load's callback then waits for it. A
+                // stopped load does not start it, and reports itself stopped.
+                if (realTimeFile != null && !_stopLoading)
                    StartLoadingTodaysFile(realTimeFile, onLoadComplete);
+                else
+                    lock (_locker) { _stoppedLoading = true; }
             }
         }
 
@@ -510,16 +515,21 @@ namespace LogFileViewer.Models
                 // becomes false at end of file.
                 bool allDone = true;
                 long pos = 0;
+                Decoder decoder = Encoding.UTF8.GetDecoder();
+                char[] chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
                 while (allDone && !_stopLoading)
                 {
                     int lengthRead = fs.Read(buffer, 0, BufferSize);
                     if (lengthRead == 0)
                     {
+                        // A last line without a line break ends with the file.
+                        if (line.Length > 0)
+                            AddLogEntry(file.Date, line.ToString(), lineNo, pos);
                         allDone = false;
                         break;
                     }
 
-                    String str = Encoding.UTF8.GetString(buffer, 0, lengthRead);
+                    String str = new String(chars, 0, decoder.GetChars(buffer, 0, lengthRead, chars, 0));
                     if (line.Length > 0)
                     {
                         str = String.Concat(line.ToString(), str);

@@ -47,16 +47,20 @@ namespace LogFileViewer.Models
             get { lock (this) { return _suppressNotification; }}
             set
             {
+                bool restart = false;
                 lock (this)
                 {
                     
                      if (value != _suppressNotification)
                     { if (!value)
-                        RestartNotification();
+                        restart = true;
                     else
                         _suppressNotification = value;
                     }
                 }
+                // Outside the lock: from a worker thread RestartNotification waits for the
+                // dispatcher, which reads this flag under the same lock.
+                if (restart) RestartNotification();
             }
         }
         public bool DontLog

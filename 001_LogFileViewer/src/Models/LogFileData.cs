@@ -156,9 +156,9 @@ namespace LogFileViewer.Models
 
         public int AddRecipe(ProcessLogRecipe recipe, int key = -1)
         {
-            // The thirteen arguments bind positionally to @p0 through @p12. Reordering either list
+            // The fifteen arguments bind positionally to @p0 through @p14. Reordering either list
             // stores values in the wrong columns.
-            Database.ExecuteSqlCommand("INSERT INTO [Recipes] ([Configuration], [EntryType], [LogTime], [Text], [Batch], [LotID], [Source], [SearchText], [Position], [Line], [Filename], [Chamber], [SystemID]) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11,@p12)", recipe.Configuration, recipe.EntryType, recipe.LogTime, recipe.Text, recipe.Batch, recipe.LotID, recipe.Source, recipe.SearchText, recipe.Position, recipe.Line, recipe.Filename, recipe.Chamber,recipe.SystemID);
+            Database.ExecuteSqlCommand("INSERT INTO [Recipes] ([Configuration], [EntryType], [LogTime], [Text], [Batch], [LotID], [Source], [SearchText], [Position], [Line], [Filename], [Chamber], [SystemID], [UserName], [UserLevel]) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11,@p12, @p13, @p14)", recipe.Configuration, recipe.EntryType, recipe.LogTime, recipe.Text, recipe.Batch, recipe.LotID, recipe.Source, recipe.SearchText, recipe.Position, recipe.Line, recipe.Filename, recipe.Chamber,recipe.SystemID, recipe.UserName, recipe.UserLevel);
             if (key == -1)
             {// Database will automatically get a new primary key)
                 List<Int64> keyz = Database.SqlQuery<Int64>("SELECT MAX(Key) FROM [Recipes];").ToList();
@@ -186,8 +186,15 @@ namespace LogFileViewer.Models
         public void CloseTransaction()
         {
             Debug.WriteLine("Closing Transaction");
-            _transaction.Commit();
-            _transaction = null;
+            try
+            {
+                _transaction.Commit();
+            }
+            finally
+            {
+                _transaction.Dispose();
+                _transaction = null;
+            }
             Debug.WriteLine("Transaction Closed");
         }
             

@@ -29,13 +29,14 @@ namespace LogFileViewer.Models
 
         /// <summary>
         /// Oldest items are removed from the front. addOne leaves room for the item about to be
-        /// added. Count here includes pending items.
+        /// added. Only the real items are counted, since pending ones are trimmed as they are
+        /// flushed.
         /// </summary>
         private void RemoveOverMaxCapacity(bool addOne)
         {
             if (_maxCapacity <= -1) return;
 
-            while ((addOne ? Count + 1 : Count) > _maxCapacity)
+            while ((addOne ? base.Count + 1 : base.Count) > _maxCapacity)
                 RemoveAt(0);
         }
 

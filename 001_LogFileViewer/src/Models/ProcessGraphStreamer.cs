@@ -162,14 +162,14 @@ namespace LogFileViewer.Models
             Boolean xAxisAsTime,
             Int32 decimalPlaces)
         {
-            // A title ending in MV or SV is split into its base name and type. Any other title
-            // keeps its full text and is typed as MV.
+            // A title ending in MV or SV, such as "name,MV", is split into its base name and type,
+            // without the comma. Any other title keeps its full text and is typed as MV.
             var type = "MV";
             if (title.EndsWith("MV") || title.EndsWith("SV"))
             {
                 var Pos = title.Length - 2;
                 type = title.Substring(Pos, 2);
-                title = title.Remove(Pos, 2);
+                title = title.Remove(Pos, 2).TrimEnd(',');
             }
 
             var lineSeries = CreateNewSeries(title, type, seriesList, false, xAxisAsTime, decimalPlaces, 0);
@@ -223,10 +223,10 @@ namespace LogFileViewer.Models
                 {
                     double X, Y;
 
-                    // Points are parsed with the current culture. Save also writes them with the
-                    // current culture, so the file round-trips only on machines with the same
-                    // number format.
-                    if (Double.TryParse(bits[0], out X) && Double.TryParse(bits[1], out Y))
+                    // Points are parsed with the invariant culture that Save writes them in, so the
+                    // comma only ever separates the two values.
+                    if (Double.TryParse(bits[0], NumberStyles.Any, CultureInfo.InvariantCulture, out X) &&
+                        Double.TryParse(bits[1], NumberStyles.Any, CultureInfo.InvariantCulture, out Y))
                         lineSeries.Points.Add(new DataPoint(X, Y));
                 }                
             }
@@ -447,7 +447,7 @@ namespace LogFileViewer.Models
                         // Load takes field 3, IsTolerance, as its step-line flag and field 4 as
                         // its iteration. In Load, fields 1 and 2 are read as doubles whatever they
                         // hold.
-                        writer.WriteLine("{0};{1};{2};{3};{4}", extLine.YAxisKey, extLine.UpperBand, extLine.LowerBand, extLine.IsTolerance, extLine.DerivativeWindow);
+                        writer.WriteLine(String.Format(CultureInfo.InvariantCulture, "{0};{1};{2};{3};{4}", extLine.YAxisKey, extLine.UpperBand, extLine.LowerBand, extLine.IsTolerance, extLine.DerivativeWindow));
                         
                         if (saveData)
                         {
@@ -455,7 +455,7 @@ namespace LogFileViewer.Models
                             writer.WriteLine(StepTime);
 
                             foreach (var point in extLine.Points)
-                                writer.WriteLine("{0},{1}", point.X, point.Y);
+                                writer.WriteLine(String.Format(CultureInfo.InvariantCulture, "{0},{1}", point.X, point.Y));
 
                             writer.WriteLine("@");
                         }
@@ -471,7 +471,7 @@ namespace LogFileViewer.Models
                         {
                             writer.WriteLine(anno.Text);
                             writer.WriteLine(anno.Color.ToByteString());
-                            writer.WriteLine("{0},{1}", anno.X, anno.Y);
+                            writer.WriteLine(String.Format(CultureInfo.InvariantCulture, "{0},{1}", anno.X, anno.Y));
                         }
                     }
                 }

@@ -1596,8 +1596,8 @@ using DRADANIX.DebugLogging;
             IgnoreMode mode = IgnoreMode.IgnoreThisIgnoreToStart;
             if (ignore == null)
             {
-                // With nothing selected the search starts at the first day; this assumes
-                // LogEntries is not empty.
+                // With nothing selected the search starts at the first day; on an empty list the
+                // indexer gives null, and the search reports no match.
                 ignore = LogEntries[0];
                 mode = IgnoreMode.DontIgnore;
             }

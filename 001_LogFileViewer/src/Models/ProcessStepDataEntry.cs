@@ -285,7 +285,7 @@ namespace LogFileViewer.Models
                     // configured field i is at parts[5 + i].
                     parts = data.Substring(11).Split(' ');
 
-                    for (i = 0; i < Fields.Fields.Count; i++)
+                    for (i = 0; Fields != null && i < Fields.Fields.Count; i++)
                     {
                         if (String.Compare(Fields.Fields[i].Name, "Process Mode", StringComparison.OrdinalIgnoreCase) == 0)
                         {

@@ -26,6 +26,9 @@ namespace LogFileViewer.Models
         private string _lastDirectory;
         private bool _changingDate;
         private TransferLogEntry _selectedItem;
+        // Reloads queued from the time range and Refresh run one at a time, since each clears and
+        // refills the shared list and plots.
+        private readonly object _loadLocker = new object();
 
         private void OnNotifyPropertyChanged(string field)
         { if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(field)); }
@@ -63,7 +66,7 @@ namespace LogFileViewer.Models
 
             // Loading runs on a pool thread and passes true, so the plots are rebuilt for the new
             // range.
-            ThreadPool.QueueUserWorkItem((o) => ChangeDirectory(true));
+            ThreadPool.QueueUserWorkItem((o) => { lock (_loadLocker) ChangeDirectory(true); });
         }
 
         /// <summary>
@@ -71,7 +74,7 @@ namespace LogFileViewer.Models
         /// and DataLoaded reports false.
         /// </summary>
         private void OnRefresh(object o)
-        { ThreadPool.QueueUserWorkItem((o1) => ChangeDirectory(false)); }
+        { ThreadPool.QueueUserWorkItem((o1) => { lock (_loadLocker) ChangeDirectory(false); }); }
 
         private void OnSaveScatterPlot(object o)
         {
@@ -461,13 +464,13 @@ namespace LogFileViewer.Models
             Filename = item;
 
             string name = System.IO.Path.GetFileName(item);
-            // Date stays DateTime.MinValue when the name is empty, has three characters or fewer,
+            // Date stays DateTime.MinValue when the name is empty, has fewer than seven characters,
             // or its month and day digits do not parse.
             Date = new DateTime();
             if(String.IsNullOrEmpty(name))
                 return;
 
-            if(name.Length > 3)
+            if(name.Length > 6)
             {
                 // The name must be at least seven characters long: the third character encodes the
                 // year, the next two the month and the two after that the day. For example,
