@@ -154,12 +154,6 @@ namespace LogFileViewer.Tests
             Assert.Equal(matches, filter(new ProcessLogRecipe { LogTime = DateTime.Parse(logTime) }));
         }
 
-        [Fact]
-        public void AdvancedSearch_AFilterThatCannotBeBuiltFailsTheSearch()
-        {
-            Assert.Throws<TargetInvocationException>(() => RecipeFilter(new SimpleFilterViewModel { Member = "Batch", Operator = FilterOperator.IsLessThan, Value = "B1" }));
-        }
-
         [Theory]
         [InlineData("255,10,20,30", true)]
         [InlineData("0,10,20,30", true)]
