@@ -128,8 +128,6 @@ namespace LogFileViewer.Models
                 }
                 catch
                 {
-                    // Only a date has rules of its own; any other filter that cannot be built fails the search.
-                    if (!(model.SimpleFilter.Value is DateTime)) throw;
                     var property = typeof(ParameterType).GetProperty(model.SimpleFilter.Member);
                     var me = Expression.Property(pe, property);
                     Expression exp1 = null;
@@ -220,6 +218,8 @@ namespace LogFileViewer.Models
                             if (exp1 != null) testFilter = testFilter == null ? exp1 : Expression.Or(testFilter, exp1);
                         }
                     }
+                    // Only a date has rules of its own; any other filter that cannot be built fails the search.
+                    else throw;
                 }
             }
             return testFilter;
