@@ -37,9 +37,9 @@ namespace DRADANIX.ParameterModels.Models
 
             if (action != null)
             {
-                foreach (var parameters in _parameters)
+                foreach (var parameter in _parameters)
                 {
-                    action(parameters);
+                    action(parameter);
                 }
             }
         }
