@@ -1,8 +1,6 @@
 #region Using Directives
 
-using System
-    .Collections
-    .Generic;
+using System.Collections.Generic;
 using LogFileViewer.Models;
 using OxyPlot.Annotations;
 using OxyPlot.Series;
