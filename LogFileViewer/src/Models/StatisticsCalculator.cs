@@ -109,9 +109,9 @@ namespace LogFileViewer.Models
             }
             else
             {
-                var tempValue = value - _oldM;
-                _newM = _oldM + tempValue / Count;
-                _newS = _oldS + tempValue * (value - _newM);
+                var delta = value - _oldM;
+                _newM = _oldM + delta / Count;
+                _newS = _oldS + delta * (value - _newM);
 
                 // set up for next iteration
                 _oldM = _newM;
