@@ -36,7 +36,7 @@ namespace LogFileViewer.Models
                 if (_index != value)
                 {
                     _index = value;
-                    NotifyPropertyChanged("Index"); ;
+                    NotifyPropertyChanged("Index");
                 }
             }
         }
