@@ -297,9 +297,9 @@ namespace LogFileViewer.Models
                     if(highLightPoint == null) return;
 
                     /* This tag is the original data row (so far) */
-                    TransferLogEntry interimResult = highLightPoint.Tag as TransferLogEntry;
-                    if(interimResult != null)
-                        SelectedItem = interimResult;
+                    TransferLogEntry entry = highLightPoint.Tag as TransferLogEntry;
+                    if(entry != null)
+                        SelectedItem = entry;
                 break;
             }
         }
@@ -475,7 +475,7 @@ namespace LogFileViewer.Models
                 // The name must be at least seven characters long: the third character encodes the
                 // year, the next two the month and the two after that the day. For example,
                 // "abC0412.log" gives 1999-04-12.
-                String sDateMonthYear = name.Substring(3);
+                String sMonthDay = name.Substring(3);
 
                 // An uppercase year letter counts from 'A' = 1997 and a lowercase one from 'a' =
                 // 2023, so 'C' gives 1999 and 'c' gives 2025.
@@ -486,7 +486,7 @@ namespace LogFileViewer.Models
 
                 Int32 month;
 
-                if(Int32.TryParse(sDateMonthYear.Substring(0, 2), out month) && Int32.TryParse(sDateMonthYear.Substring(2, 2), out day))
+                if(Int32.TryParse(sMonthDay.Substring(0, 2), out month) && Int32.TryParse(sMonthDay.Substring(2, 2), out day))
                     Date = new DateTime(year, month, day);
             }
         }
