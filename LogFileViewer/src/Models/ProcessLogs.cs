@@ -242,7 +242,7 @@ using DRADANIX.DebugLogging;
                             if (OnDisplayRequested != null)
                                 OnDisplayRequested(this, new PageRequestEventArgs(PageRequestEventArgs.PageRequest.GraphPage, null));
                             // Load recipes
-                            ThreadPool.QueueUserWorkItem((action) => Display(entries, ContinuousLoad.Value, filename));
+                            ThreadPool.QueueUserWorkItem((state) => Display(entries, ContinuousLoad.Value, filename));
                         }
                         break;
                 }
@@ -263,17 +263,17 @@ using DRADANIX.DebugLogging;
                 {
                     if (day.Recipes != null)
                     {
-                        foreach (ProcessLogEntry se in day.Recipes)
+                        foreach (ProcessLogEntry recipe in day.Recipes)
                         {
-                            if (string.Compare(se.Batch, batch, true) == 0)
+                            if (string.Compare(recipe.Batch, batch, true) == 0)
                             {
                                 // When a step is selected, only the first matching step of each
                                 // recipe is taken.
-                                if (se.EntryType == selectedItem.EntryType && step == null)
-                                    entries.Add(se);
-                                else if (se.Steps != null && step != null) // Not a day - we've already checked for this
+                                if (recipe.EntryType == selectedItem.EntryType && step == null)
+                                    entries.Add(recipe);
+                                else if (recipe.Steps != null && step != null) // Not a day - we've already checked for this
                                 {
-                                    foreach (ProcessStepDataEntry s in se.Steps)
+                                    foreach (ProcessStepDataEntry s in recipe.Steps)
                                     {
                                         if (s.EntryType == step.EntryType && string.Compare(s.Text, step.Text, true) == 0)
                                         {
@@ -1262,8 +1262,8 @@ using DRADANIX.DebugLogging;
                                     // A recipe whose name matches is added with all of its
                                     // type-enabled steps, because combinedInclude lets every step
                                     // through.
-                                    bool hasStepMatches = !hasFilterString || (r != null && r.IsMatch(recipeEntry.Text));
-                                    if (hasStepMatches)
+                                    bool recipeMatches = !hasFilterString || (r != null && r.IsMatch(recipeEntry.Text));
+                                    if (recipeMatches)
                                     {
                                         combinedInclude = true;
                                         recipe = new ProcessLogEntry(recipeEntry);
@@ -1591,22 +1591,22 @@ using DRADANIX.DebugLogging;
 
             // Start the search at the selected item
             bool found = false;
-            ProcessLogEntry ignore = SelectedItem;
-            ProcessLogEntry ignore2 = ignore;
+            ProcessLogEntry current = SelectedItem;
+            ProcessLogEntry ignore = current;
             IgnoreMode mode = IgnoreMode.IgnoreThisIgnoreToStart;
-            if (ignore == null)
+            if (current == null)
             {
                 // With nothing selected the search starts at the first day; on an empty list the
                 // indexer gives null, and the search reports no match.
-                ignore = LogEntries[0];
+                current = LogEntries[0];
                 mode = IgnoreMode.DontIgnore;
             }
-            if (ignore != null)
+            if (current != null)
             {
-                ProcessLogEntry startAt = ignore;
+                ProcessLogEntry startAt = current;
                 while (!found)
                 {
-                    ProcessLogEntry foundEntry = ignore.Search(text, searchDown, ref mode, ignore2);
+                    ProcessLogEntry foundEntry = current.Search(text, searchDown, ref mode, ignore);
                     if (foundEntry != null)
                     {
                         // Found the item! :-)
@@ -1616,18 +1616,18 @@ using DRADANIX.DebugLogging;
                     else
                     {
                         // Otherwise move through the list
-                        if (ignore.Parent != null)
+                        if (current.Parent != null)
                         {
                             // After moving to the parent, the child just searched is skipped so it
                             // is not searched again.
                             mode = IgnoreMode.IgnoreThisIgnoreToStart; // This is to avoid getting caught in an infinite loop
-                            ignore2 = ignore;
-                            ignore = ignore.Parent;
+                            ignore = current;
+                            current = current.Parent;
                         }
                         else
                         {
                             // Locate the next day
-                            int index = LogEntries.IndexOf(ignore);
+                            int index = LogEntries.IndexOf(current);
                             if (index != -1)
                             {
                                 if (searchDown)
@@ -1638,7 +1638,7 @@ using DRADANIX.DebugLogging;
                                 if (index < 0)
                                     break;
                                 if (LogEntries.Count > index)
-                                    ignore = LogEntries[index];
+                                    current = LogEntries[index];
                                 else
                                     break;
                             }
@@ -1649,7 +1649,7 @@ using DRADANIX.DebugLogging;
 
                     // Stops once the walk returns to the starting entry, so a search with no match
                     // ends.
-                    if (startAt == ignore)
+                    if (startAt == current)
                     {
                         // Searched everything...
                         break;
@@ -1680,9 +1680,9 @@ using DRADANIX.DebugLogging;
                 var end = SelectedItem.EndTime;
                 if (SelectedItem.Steps != null)
                 {
-                    var steps = SelectedItem.Steps.Count;
-                    if (steps > 0)
-                        end = SelectedItem.Steps[steps - 1].EndTime; // use last step end time
+                    var stepCount = SelectedItem.Steps.Count;
+                    if (stepCount > 0)
+                        end = SelectedItem.Steps[stepCount - 1].EndTime; // use last step end time
                 }
                 // Entries with no positive duration load no alerts.
                 if (end > start)
