@@ -98,18 +98,18 @@ namespace DRADANIX.Common.UDPComms
             // An out-of-range address reads as default(T) instead of throwing.
             if (address >= items.Length) return default(T);
 
-            bool lockAquired = false;
+            bool lockAcquired = false;
 
             try
             {
                 // This uses the same monitor as Set, so reads and writes to any register array of
                 // this instance are serialised.
-                Monitor.Enter(this, ref lockAquired);
+                Monitor.Enter(this, ref lockAcquired);
                 return items[address];
             }
             finally
             {
-                if (lockAquired) Monitor.Exit(this);
+                if (lockAcquired) Monitor.Exit(this);
             }
         }
 
@@ -118,11 +118,11 @@ namespace DRADANIX.Common.UDPComms
             // Writes to out-of-range addresses are silently dropped.
             if (address >= items.Length) return;
 
-            bool exiting = false;
+            bool lockAcquired = false;
 
             try
             {
-                Monitor.Enter(this, ref exiting);
+                Monitor.Enter(this, ref lockAcquired);
                 // The override runs under the lock before the new value is stored, so it sees the
                 // previous contents of items.
                 if (IsForwardedOn) RegisterOverride(address, items);
@@ -130,7 +130,7 @@ namespace DRADANIX.Common.UDPComms
             }
             finally
             {
-                if (exiting) Monitor.Exit(this);
+                if (lockAcquired) Monitor.Exit(this);
             }
         }
 
