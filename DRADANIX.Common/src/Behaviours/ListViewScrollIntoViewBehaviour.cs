@@ -77,20 +77,20 @@ namespace DRADANIX.Common.Behaviours
             if (sender is ListView == false)
                 return;
 
-            var grid = sender as ListView;
+            var listView = sender as ListView;
 
-            var item = grid.SelectedItem;
+            var item = listView.SelectedItem;
             if (item != null)
             {
-                grid.Dispatcher.BeginInvoke(new Action(
+                listView.Dispatcher.BeginInvoke(new Action(
                 delegate
                 {
                     try
                     {
                         // Layout is brought up to date first so the selected item can be located
                         // before scrolling.
-                        grid.UpdateLayout();
-                        grid.ScrollIntoView(item);
+                        listView.UpdateLayout();
+                        listView.ScrollIntoView(item);
                     }
                     catch (Exception ex) { ExceptionManager.Publish(ex); }
                 }));
