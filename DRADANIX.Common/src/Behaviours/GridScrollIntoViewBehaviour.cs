@@ -33,12 +33,12 @@ namespace DRADANIX.Common.Behaviours
                                                                          // event and this callback, hence the second check.
                                                                          if (grid.SelectedItem != null) grid.ScrollIntoView(grid.SelectedItem);
                                                                      }
-                                                                     catch (Exception e1)
+                                                                     catch (Exception ex)
                                                                      {
                                                                          // Published instead of rethrown, so a failed scroll
                                                                          // is logged without an exception escaping the
                                                                          // dispatcher callback.
-                                                                         ExceptionManager.Publish(e1);
+                                                                         ExceptionManager.Publish(ex);
                                                                      }
                                                                  }));
                 } 
