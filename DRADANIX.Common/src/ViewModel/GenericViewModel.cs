@@ -61,8 +61,7 @@ namespace DRADANIX.Common.ViewModel
             // Design-time loads skip OnViewLoaded.
             if (Designer.IsInDesignMode) return;
 
-            var view = this._viewAwareStatusService.View;
-            var workspace = view as IWorkSpaceAware;
+            var workspace = this._viewAwareStatusService.View as IWorkSpaceAware;
             // The workspace is null when the view does not implement IWorkSpaceAware.
             this.OnViewLoaded(workspace);
         }
@@ -76,8 +75,7 @@ namespace DRADANIX.Common.ViewModel
             if (_loginService != null)
             {
                 // The dialog is shown asynchronously, so this returns before login completes.
-                Action action = () => this._loginService.ShowDialog();
-                this.Dispatch(action);
+                this.Dispatch(() => this._loginService.ShowDialog());
             }
         }
 
