@@ -196,7 +196,7 @@ namespace DRADANIX.Common.Constants
         public static readonly BooleanFlagRegisterData Loadport2PumpFailed = new BooleanFlagRegisterData(StandardUDPRegisters.UDPRegisterType.Byte, 23u, 5);
         #endregion
     
-        #region PopoevrOpenedClosed
+        #region Poppet Opened/Closed
 
         /// <summary>
         /// The cool station poppet uses opened at bit 0 and closed at bit 1 of Byte 38.
