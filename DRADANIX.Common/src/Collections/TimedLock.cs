@@ -5,7 +5,7 @@ namespace DRADANIX.Common.Collections
     using System.Threading;
 
     /// <summary>
-    /// When used with using statement, user <see cref="Monitor.TryEnter(object,TimeSpan)"/> to wait
+    /// When used with using statement, uses <see cref="Monitor.TryEnter(object,TimeSpan)"/> to wait
     /// for the object lock and generates a LockTimeoutException exception if unable to acquire the lock.
     /// </summary>
     public class TimedLock : IDisposable
@@ -23,7 +23,7 @@ namespace DRADANIX.Common.Collections
             TimedLock tl = new TimedLock(o);
             if (!Monitor.TryEnter(o, timeout))
             {
-                // Prevent finializer being promoted to Gen 1
+                // Prevent finalizer being promoted to Gen 1
                 GC.SuppressFinalize(tl);
                 throw new LockTimeoutException();
             }
