@@ -235,9 +235,9 @@ namespace LogFileViewer.Models
 
                 if (recipeModel == null || stepModel == null) return;
 
-                ParameterExpression pReicpe, pStep;
+                ParameterExpression pRecipe, pStep;
             
-                pReicpe = Expression.Parameter(typeof(ProcessLogRecipe), "Recipe");
+                pRecipe = Expression.Parameter(typeof(ProcessLogRecipe), "Recipe");
                 pStep = Expression.Parameter(typeof(ProcessLogStep), "Step");
 
                 var system = _access.Systems.Where(y => y.Directory == _directory).FirstOrDefault();
@@ -248,13 +248,13 @@ namespace LogFileViewer.Models
                     && x.Chamber == _chamber
                     ).AsQueryable();
 
-                var filter = CreateFilter<ProcessLogRecipe>(pReicpe, recipeModel);
+                var filter = CreateFilter<ProcessLogRecipe>(pRecipe, recipeModel);
                 if (filter != null)
                 {
-                    MethodCallExpression minExp = Expression.Call(typeof(Queryable), "Where", new Type[] { reps.ElementType },
-                        reps.Expression, Expression.Lambda<Func<ProcessLogRecipe, bool>>(filter, pReicpe));
+                    MethodCallExpression whereRecipes = Expression.Call(typeof(Queryable), "Where", new Type[] { reps.ElementType },
+                        reps.Expression, Expression.Lambda<Func<ProcessLogRecipe, bool>>(filter, pRecipe));
 
-                    reps = reps.Provider.CreateQuery<ProcessLogRecipe>(minExp);
+                    reps = reps.Provider.CreateQuery<ProcessLogRecipe>(whereRecipes);
                 }
 
                 var stepsq = from x in _access.Steps
@@ -264,13 +264,13 @@ namespace LogFileViewer.Models
                 filter = CreateFilter<ProcessLogStep>(pStep, stepModel);
                 if (filter != null)
                 {
-                    MethodCallExpression minExp_3 = Expression.Call(typeof(Queryable), "Where", new Type[] { typeof(ProcessLogStep) },
+                    MethodCallExpression whereSteps = Expression.Call(typeof(Queryable), "Where", new Type[] { typeof(ProcessLogStep) },
                         stepsq.Expression, Expression.Lambda<Func<ProcessLogStep, bool>>(filter, pStep));
 
-                    stepsq = stepsq.Provider.CreateQuery<ProcessLogStep>(minExp_3);
+                    stepsq = stepsq.Provider.CreateQuery<ProcessLogStep>(whereSteps);
                 }
 
-                var recipes = ((IQueryable<ProcessLogStep>)stepsq).Select(x => x.Parent).Distinct().ToList();
+                var recipes = stepsq.Select(x => x.Parent).Distinct().ToList();
                 if (OnRecipeLoadRequest != null) OnRecipeLoadRequest(this, new AdvancedSearchRecipeLoadRequestEventArgs(recipes));
             }
             catch (Exception ex)
