@@ -204,11 +204,11 @@ namespace LogFileViewer.Models
                             .ToList<FileInfo>();
                 if (logFiles.Count > 0)
                 {
-                    FileInfo info2 = logFiles[logFiles.Count - 1];
+                    FileInfo latestFile = logFiles[logFiles.Count - 1];
                     // _loadingDates stops Time_ValueChanged from starting another load while both
                     // bounds are set here.
                     _loadingDates = true;
-                    FileEntry fileEntry = new FileEntry(info2.FullName);
+                    FileEntry fileEntry = new FileEntry(latestFile.FullName);
                     StartTime.Value = fileEntry.Date;
                     // The range runs from the newest file's date to now, or to the file's date if
                     // that is later.
@@ -236,8 +236,8 @@ namespace LogFileViewer.Models
                     String fn = Path.GetFileName(file);
                     // Only file names 7 or 8 characters long that match the filter count as daily
                     // log files. Other files in the folder are skipped.
-                    bool isAnExpansionOfLogFile = fe.Date >= startDay && fe.Date <= endSeconds && (fn.Length == 7 || fn.Length == 8);
-                    if (isAnExpansionOfLogFile)
+                    bool isLogFileInRange = fe.Date >= startDay && fe.Date <= endSeconds && (fn.Length == 7 || fn.Length == 8);
+                    if (isLogFileInRange)
                         files.Add(fe);
                 }
             }
@@ -511,13 +511,11 @@ namespace LogFileViewer.Models
             int lineNo = 0;
             using (FileStream fs = new FileStream(file.Filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
-                // Despite its name, this flag is true while there is still data to read and
-                // becomes false at end of file.
-                bool allDone = true;
+                bool moreToRead = true;
                 long pos = 0;
                 Decoder decoder = Encoding.UTF8.GetDecoder();
                 char[] chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
-                while (allDone && !_stopLoading)
+                while (moreToRead && !_stopLoading)
                 {
                     int lengthRead = fs.Read(buffer, 0, BufferSize);
                     if (lengthRead == 0)
@@ -525,7 +523,7 @@ namespace LogFileViewer.Models
                         // A last line without a line break ends with the file.
                         if (line.Length > 0)
                             AddLogEntry(file.Date, line.ToString(), lineNo, pos);
-                        allDone = false;
+                        moreToRead = false;
                         break;
                     }
 
