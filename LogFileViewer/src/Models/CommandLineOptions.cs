@@ -90,7 +90,7 @@ namespace LogFileViewer.Models
             var args = Environment.GetCommandLineArgs();
             var directory = "OPTSYSLG";
             var iteration = 0;
-            var chamberIndex = -1;
+            var separatorIndex = -1;
             ChamberCount = 4;
             UserLevel = 0;
             Capabilities = CapabilityLevels.Standard;
@@ -117,9 +117,9 @@ namespace LogFileViewer.Models
                     var rawValue = argument;
                     // Text from the first "*" or "|" onward is removed before the number is
                     // parsed.
-                    chamberIndex = argument.IndexOfAny(new char[] { '*', '|' });
-                    if (chamberIndex != -1)
-                        rawValue = argument.Substring(0, chamberIndex);
+                    separatorIndex = argument.IndexOfAny(new char[] { '*', '|' });
+                    if (separatorIndex != -1)
+                        rawValue = argument.Substring(0, separatorIndex);
 
                     int value;
                     
@@ -150,16 +150,16 @@ namespace LogFileViewer.Models
             var commandLine = Environment.CommandLine;
             // Everything after the first "$" is taken as the folder name. The text is then cut at
             // that point, so chamber names must appear before it.
-            chamberIndex = commandLine.IndexOf("$");
-            if (chamberIndex != -1)
+            separatorIndex = commandLine.IndexOf("$");
+            if (separatorIndex != -1)
             {
-                directory = commandLine.Substring(chamberIndex + 1);
-                commandLine = commandLine.Substring(0, chamberIndex);
+                directory = commandLine.Substring(separatorIndex + 1);
+                commandLine = commandLine.Substring(0, separatorIndex);
             }
-            chamberIndex = commandLine.IndexOf("|");
-            if (chamberIndex != -1)
+            separatorIndex = commandLine.IndexOf("|");
+            if (separatorIndex != -1)
             {
-                var chambers = commandLine.Substring(chamberIndex + 1);
+                var chambers = commandLine.Substring(separatorIndex + 1);
                 var count = 0;
 
                 // Chamber numbers start at 1 and follow position, so a blank entry in "|A||C"
