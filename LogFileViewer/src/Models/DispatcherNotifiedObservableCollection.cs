@@ -150,8 +150,8 @@ namespace LogFileViewer.Models
                         targets
                         .Cast<NotifyCollectionChangedEventHandler>()
                         .Select(nh => new {nh, dispatcherObject = nh.Target as DispatcherObject})
-                        .Where (@t => @t.dispatcherObject != null)
-                        .Select(@t => @t.dispatcherObject.Dispatcher)
+                        .Where (t => t.dispatcherObject != null)
+                        .Select(t => t.dispatcherObject.Dispatcher)
                         .FirstOrDefault();
 
                     if (currentDispatcher == null && Application.Current != null) currentDispatcher = Application.Current.Dispatcher;
@@ -171,9 +171,9 @@ namespace LogFileViewer.Models
                             foreach (NotifyCollectionChangedEventHandler nh in targets)
                                 nh(this, e);
                         }
-                        catch (Exception exx)
+                        catch (Exception ex)
                         {
-                            ExceptionManager.Publish(exx);
+                            ExceptionManager.Publish(ex);
                         }
                     }
                 }
