@@ -145,8 +145,8 @@ namespace LogFileViewer.Models
                 // When key is -1, the new row's key is read back as the largest Key in the table,
                 // which SQLite returns as a 64-bit value. Any other key is returned unchanged and
                 // is not written to the row.
-                List<Int64> keyz = Database.SqlQuery<Int64>("SELECT MAX(Key) FROM [Configurations];").ToList();
-                return (int)keyz[0];
+                List<Int64> keys = Database.SqlQuery<Int64>("SELECT MAX(Key) FROM [Configurations];").ToList();
+                return (int)keys[0];
             }
             else return key;
         }
@@ -161,8 +161,8 @@ namespace LogFileViewer.Models
             Database.ExecuteSqlCommand("INSERT INTO [Recipes] ([Configuration], [EntryType], [LogTime], [Text], [Batch], [LotID], [Source], [SearchText], [Position], [Line], [Filename], [Chamber], [SystemID], [UserName], [UserLevel]) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11,@p12, @p13, @p14)", recipe.Configuration, recipe.EntryType, recipe.LogTime, recipe.Text, recipe.Batch, recipe.LotID, recipe.Source, recipe.SearchText, recipe.Position, recipe.Line, recipe.Filename, recipe.Chamber,recipe.SystemID, recipe.UserName, recipe.UserLevel);
             if (key == -1)
             {// Database will automatically get a new primary key)
-                List<Int64> keyz = Database.SqlQuery<Int64>("SELECT MAX(Key) FROM [Recipes];").ToList();
-                return (int)keyz[0];
+                List<Int64> keys = Database.SqlQuery<Int64>("SELECT MAX(Key) FROM [Recipes];").ToList();
+                return (int)keys[0];
             }
             else return key;
         }
@@ -206,18 +206,18 @@ namespace LogFileViewer.Models
             {// Database will automatically get a new primary key)
                 // The same read-back as for configurations applies: the highest key is taken as
                 // the row just inserted.
-                List<Int64> keyz = Database.SqlQuery<Int64>("SELECT MAX(Key) FROM [Steps];").ToList();
-                return (int)keyz[0];
+                List<Int64> keys = Database.SqlQuery<Int64>("SELECT MAX(Key) FROM [Steps];").ToList();
+                return (int)keys[0];
             }
             else return key;
 
         }
 
-        public void UpdateStepLength(ProcessLogStep step, TimeSpan updateEndTime)
+        public void UpdateStepLength(ProcessLogStep step, TimeSpan length)
         {
             // The span is stored as total seconds, so 1 min 30 s becomes 90. Only the row whose
             // Key equals step.Key changes.
-            Database.ExecuteSqlCommand("UPDATE [Steps] SET [ActualLength]=@p0 WHERE [Key]=@p1", updateEndTime.TotalSeconds, step.Key);
+            Database.ExecuteSqlCommand("UPDATE [Steps] SET [ActualLength]=@p0 WHERE [Key]=@p1", length.TotalSeconds, step.Key);
         }
 
         //Files Cached Handling
