@@ -41,8 +41,7 @@ namespace LogFileViewer.Models
         }
 
         /// <summary>
-        /// Pending items are added one at a time, each trimmed for capacity. The local Count hides
-        /// the property.
+        /// Pending items are added one at a time, each trimmed for capacity.
         /// </summary>
         protected override bool OnRestartNotification()
         {
@@ -50,9 +49,9 @@ namespace LogFileViewer.Models
             
             lock (this)
             {
-                var Count = _toAdd.Count;
-                ret = Count > 0;
-                for (var i = 0; i < Count; ++i)
+                var pendingCount = _toAdd.Count;
+                ret = pendingCount > 0;
+                for (var i = 0; i < pendingCount; ++i)
                     BaseAdd(_toAdd[i],false);
                 _toAdd.Clear();
             }
