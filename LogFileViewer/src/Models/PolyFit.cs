@@ -46,9 +46,9 @@ namespace LogFileViewer.Models
             var mxTranspose = mx.Transpose();
             var left = mxTranspose.Product(mx);
             var right = mxTranspose.Product(my);
-            var solution = left.GetLuDecomposition();
+            var decomposition = left.GetLuDecomposition();
             // solve for the solution matrix            
-            var mMatrixSolutionForPolynomialCoefficents = solution.Solve(right);
+            var mMatrixSolutionForPolynomialCoefficents = decomposition.Solve(right);
             // Coeff[0] is the constant term, and later entries are in ascending powers.
             Coeff = new double[mMatrixSolutionForPolynomialCoefficents.Rows];
 
