@@ -176,11 +176,11 @@ namespace LogFileViewer.Models
 
             if (!reader.EndOfStream)
             {
-                var title2 = reader.ReadLine();
+                var header = reader.ReadLine();
 
-                if (!String.IsNullOrEmpty(title2))
+                if (!String.IsNullOrEmpty(header))
                 {
-                    var Bits = title2.Split(new Char[] { ';' });
+                    var Bits = header.Split(new Char[] { ';' });
 
                     lineSeries.YAxisKey = Bits[0];
 
@@ -255,7 +255,7 @@ namespace LogFileViewer.Models
         {
             try
             {
-                Boolean Annotatation = false;
+                Boolean readingAnnotations = false;
 
                 using (var reader = new StreamReader(filename))
                 {
@@ -267,7 +267,7 @@ namespace LogFileViewer.Models
                         // annotation.
                         if (title == "@@")
                         {
-                            Annotatation = true;
+                            readingAnnotations = true;
                             title = reader.ReadLine();
                             
                             // In layout mode there is nothing to rebuild from annotations, so
@@ -280,7 +280,7 @@ namespace LogFileViewer.Models
 
                         if (loadData)
                         {
-                            if (Annotatation)                            
+                            if (readingAnnotations)                            
                                 ReadAnnotation(reader, title, colour, annotations);
                             else
                                 AddData(reader, title, colour, seriesList, storedSeries, xAxisAsTime, decimalPlaces);
@@ -295,11 +295,11 @@ namespace LogFileViewer.Models
                         // In layout mode the file must contain no point data. Save writes none
                         // when saveData is false, so the third header line directly follows the
                         // colour.
-                        var title2 = reader.ReadLine();
+                        var header = reader.ReadLine();
 
-                        if (!String.IsNullOrEmpty(title2))
+                        if (!String.IsNullOrEmpty(header))
                         {
-                            var Bits = title2.Split(new Char[] { ';' });
+                            var Bits = header.Split(new Char[] { ';' });
 
                             // Fields are read by position: 0 is the step number, 1 and 2 are
                             // doubles, and 4 is the iteration. With three fields or fewer the
@@ -651,19 +651,17 @@ namespace LogFileViewer.Models
 
                     foreach (var s in seriesList.Cast<LineSeries>())
                     {
-                        var buff = s;
-
                         if (first)
                             first = false;
                         else
                             writer.Write(",");
 
-                        writer.Write("Time,\"{0}\"", buff.Title);
+                        writer.Write("Time,\"{0}\"", s.Title);
 
                         // This finds the first point at or after the visible minimum. If no point
                         // qualifies, the series starts from index 0.
-                        for (var j = 0; j < buff.Points.Count; j++)
-                            if ((buff.PlotModel.Axes.Count > 2) && (buff.Points[j].X >= buff.PlotModel.Axes[2].ActualMinimum))
+                        for (var j = 0; j < s.Points.Count; j++)
+                            if ((s.PlotModel.Axes.Count > 2) && (s.Points[j].X >= s.PlotModel.Axes[2].ActualMinimum))
                             {
                                 indices[seriesNum] = j;
                                 break;
@@ -675,34 +673,32 @@ namespace LogFileViewer.Models
                     writer.WriteLine();
 
                     var i = 0;
-                    var doneFirst = false;
+                    var allDone = false;
 
                     // Rows continue while any series still wrote a point. The final row written is
                     // therefore blank.
-                    while (!doneFirst)
+                    while (!allDone)
                     {
                         first = true;
-                        doneFirst = true;
+                        allDone = true;
 
                         var seriesNum2 = 0;
 
                         foreach (var s in seriesList.Cast<LineSeries>())
                         {
-                            var buff = s;
-
                             if (first)
                                 first = false;
                             else
                                 writer.Write(",");
 
-                            if (buff.Points.Count > indices[seriesNum2])
+                            if (s.Points.Count > indices[seriesNum2])
                             {
-                                if ((buff.PlotModel.Axes.Count < 3) ||
-                                    (buff.Points[indices[seriesNum2]].X <= buff.PlotModel.Axes[2].ActualMaximum))
+                                if ((s.PlotModel.Axes.Count < 3) ||
+                                    (s.Points[indices[seriesNum2]].X <= s.PlotModel.Axes[2].ActualMaximum))
                                 {
-                                    doneFirst = false;
-                                    writer.Write("{0},{1}", buff.Points[indices[seriesNum2]].X,
-                                        buff.Points[indices[seriesNum2]].Y);
+                                    allDone = false;
+                                    writer.Write("{0},{1}", s.Points[indices[seriesNum2]].X,
+                                        s.Points[indices[seriesNum2]].Y);
                                 }
                                 else
                                     writer.Write(",");
