@@ -320,7 +320,7 @@ namespace LogFileViewer.Models
                 if (_steps == null && !(this is ProcessStepDataEntry))
                 {
                     _steps = new ObservableBindingList<ProcessStepDataEntry>(null);
-                    _steps.ItemAdded += (sender, e) => ((ProcessLogEntry)e.Item).Parent = this;
+                    _steps.ItemAdded += (sender, e) => e.Item.Parent = this;
                 }
                 return _steps;
             }
