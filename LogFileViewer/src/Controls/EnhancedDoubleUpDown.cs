@@ -21,7 +21,7 @@ namespace LogFileViewer.Controls
 				return converted;
 			}
 
-            return (double?)0;
+            return 0;
         }
 
     }

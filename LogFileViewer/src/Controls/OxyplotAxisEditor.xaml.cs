@@ -31,12 +31,12 @@ namespace LogFileViewer.Controls
             AutoCheck.IsChecked = (axis as ExtAxisInterface).IsDefaultZoom;
 
             //need to update controls for real min/max or for real time mins/maxes
-            MinValue.Value = (axis as OxyPlot.Axes.Axis).ActualMinimum; 
-            MaxValue.Value = (axis as OxyPlot.Axes.Axis).ActualMaximum;
+            MinValue.Value = axis.ActualMinimum; 
+            MaxValue.Value = axis.ActualMaximum;
             // Time pickers cannot show a negative time of day, so the minimum is clamped at zero;
             // the maximum is not.
-            MinTimeValue.SelectedTime = TimeSpan.FromSeconds(Math.Max(0.0, (axis as OxyPlot.Axes.Axis).ActualMinimum));
-            MaxTimeValue.SelectedTime = TimeSpan.FromSeconds((axis as OxyPlot.Axes.Axis).ActualMaximum);
+            MinTimeValue.SelectedTime = TimeSpan.FromSeconds(Math.Max(0.0, axis.ActualMinimum));
+            MaxTimeValue.SelectedTime = TimeSpan.FromSeconds(axis.ActualMaximum);
 
             if (time)
             {
@@ -74,7 +74,7 @@ namespace LogFileViewer.Controls
                         mAxis.Zoom(MinValue.Value.GetValueOrDefault(), MaxValue.Value.GetValueOrDefault());
                     
                 }
-                ((OxyPlot.Axes.Axis)mAxis).PlotModel.InvalidatePlot(true);
+                mAxis.PlotModel.InvalidatePlot(true);
             }
          }
 
