@@ -208,9 +208,8 @@ namespace LogFileViewer
         double height = 0;
         foreach (var image in images)
         {
-          var img = image;
-          if (img.Width > width) width = img.Width;
-          height += img.Height;
+          if (image.Width > width) width = image.Width;
+          height += image.Height;
         }
 
         // draw the images to a drawing visual
@@ -221,11 +220,10 @@ namespace LogFileViewer
         {
           foreach (var image in images)
           {
-            var img = image;
-            if (img != null)
+            if (image != null)
             {
-              drawingContext.DrawImage(img, new Rect(x, y, img.Width, img.Height));
-              y += img.Height;
+              drawingContext.DrawImage(image, new Rect(x, y, image.Width, image.Height));
+              y += image.Height;
             }
           }
         }        
