@@ -187,7 +187,7 @@ namespace LogFileViewer
         var images = new List<BitmapSource>();
         // FilterIndex is passed on to each graph as the image type, but the combined file is
         // always written as a PNG.
-        var imageFileExt = dialog.FilterIndex;
+        var exportFilterType = dialog.FilterIndex;
         int imgCount = 0;
 
         // count how many images
@@ -198,10 +198,10 @@ namespace LogFileViewer
         // With no graph ticked there is nothing to draw, and a 0x0 bitmap cannot be made.
         if (imgCount == 0) return;
 
-        if (Graph1.IsChecked.GetValueOrDefault()) images.Add(G1.GetImage(imageFileExt, imgCount));
-        if (Graph2.IsChecked.GetValueOrDefault()) images.Add(G2.GetImage(imageFileExt, imgCount));
-        if (Graph3.IsChecked.GetValueOrDefault()) images.Add(G3.GetImage(imageFileExt, imgCount));
-        if (Graph4.IsChecked.GetValueOrDefault()) images.Add(G4.GetImage(imageFileExt, imgCount));
+        if (Graph1.IsChecked.GetValueOrDefault()) images.Add(G1.GetImage(exportFilterType, imgCount));
+        if (Graph2.IsChecked.GetValueOrDefault()) images.Add(G2.GetImage(exportFilterType, imgCount));
+        if (Graph3.IsChecked.GetValueOrDefault()) images.Add(G3.GetImage(exportFilterType, imgCount));
+        if (Graph4.IsChecked.GetValueOrDefault()) images.Add(G4.GetImage(exportFilterType, imgCount));
 
         // determine final image sizes
         double width = 0;
