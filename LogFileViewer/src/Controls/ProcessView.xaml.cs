@@ -245,9 +245,8 @@ namespace LogFileViewer.Controls
                                 });
                                 var colNo = 0;
                                 DRADANIX.DebugLogging.Log.AddEntry("Process View", "Adding Parameters");
-                                foreach (var p in parameters)
+                                foreach (var parameter in parameters)
                                 {
-                                    var parameter = p;
                                     var col = new ExtGridViewDataColumn()
                                         {
                                             DataIndex = colNo,
@@ -273,10 +272,9 @@ namespace LogFileViewer.Controls
                                 // Only the header and parameter are refreshed, so the saved width
                                 // and order are kept.
                                 var colNo = 2;
-                                foreach (var p in parameters)
+                                foreach (var parameter in parameters)
                                 {
                                     ExtGridViewDataColumn col;
-                                    var parameter = p;
                                     if (MainGrid.Columns.Count <= colNo)
                                     {
                                         col = new ExtGridViewDataColumn()
