@@ -18,7 +18,6 @@ using System.Windows.Data;
 
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
-using System.Threading;
 using System.IO;
 using System.Xml.Serialization;
 using DRADANIX.DebugLogging;
@@ -442,7 +441,7 @@ namespace LogFileViewer.Controls
         {
             DRADANIX.DebugLogging.Log.AddEntry("Process View", "Column cell clicked");
             if (e.NewCell == null) return;
-            var col = e.NewCell.Column as GridViewDataColumn ?? e.NewCell.Column as GridViewDataColumn;
+            var col = e.NewCell.Column as GridViewDataColumn;
             Select(col);
         }
 
