@@ -688,18 +688,18 @@ namespace LogFileViewer.Controls
                 // This picks the latest row whose time of day is at or before the target, and it
                 // stops at the first later row, so the rows are taken as in time order. If even
                 // the first row is later than the target, the first row stays selected. Because
-                // diff < t2 is strict, the first of several rows with equal times wins.
+                // rowTime < t2 is strict, the first of several rows with equal times wins.
                 var row = log[0];
-                var diff = row.Time.TimeOfDay;
+                var rowTime = row.Time.TimeOfDay;
 
                 var i = 0;
                 for (; i < log.Count; i++)
                 {
                     var t2 = log[i].Time.TimeOfDay;
-                    if (diff < t2 && t2 <= t)
+                    if (rowTime < t2 && t2 <= t)
                     {
                         row = log[i];
-                        diff = t2;
+                        rowTime = t2;
                     }
                     if (t2 > t) break;
                 }
