@@ -759,9 +759,9 @@ namespace LogFileViewer.Controls
             // and 1. Only the low bit set means the left axis, and both bits set means the right
             // axis. For graph 3 the shift is 4, so displayedLHS is 16 and displayed is 48. A value
             // of 16 reads as left, and a value of 48 reads as right.
-            var graphScale = (graph-1)*2;
-            var displayedLHS = 1 << (graphScale);
-            var displayed = 3 << (graphScale);
+            var shift = (graph-1)*2;
+            var displayedLHS = 1 << (shift);
+            var displayed = 3 << (shift);
             var parameter = Log.Parameters.GetParameter(parameterName);
             if (parameter != null)
             {
