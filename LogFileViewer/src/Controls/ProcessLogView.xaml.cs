@@ -247,9 +247,9 @@ namespace LogFileViewer.Controls
         {
             // Per-user roaming application data folder, so each user keeps their own column
             // layout.
-            string _userDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            string userDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             // build up the path to this apps preference file
-            return System.IO.Path.Combine(_userDataFolder, "Contoso Scientific", "Log Viewer", "ProcessLogView.dat");
+            return System.IO.Path.Combine(userDataFolder, "Contoso Scientific", "Log Viewer", "ProcessLogView.dat");
         }
 
         private void ColumnsSave()
