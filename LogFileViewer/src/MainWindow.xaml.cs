@@ -627,8 +627,8 @@ namespace LogFileViewer
     private void Button_Click(object sender, RoutedEventArgs e)
     {
       Log.AddEntry("Main Window", "Edit of tool entries clicked");
-      var controller = new ToolEntryEditor(Tool);
-      controller.ShowDialog();
+      var editor = new ToolEntryEditor(Tool);
+      editor.ShowDialog();
     }
     #endregion
     private void SecurityButton_Click(object sender, RoutedEventArgs e)
