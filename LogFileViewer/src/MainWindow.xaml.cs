@@ -187,7 +187,7 @@ namespace LogFileViewer
         var images = new List<BitmapSource>();
         // FilterIndex is passed on to each graph as the image type, but the combined file is
         // always written as a PNG.
-        var imageFileExt = dialog.FilterIndex;
+        var exportFilterType = dialog.FilterIndex;
         int imgCount = 0;
 
         // count how many images
@@ -198,19 +198,18 @@ namespace LogFileViewer
         // With no graph ticked there is nothing to draw, and a 0x0 bitmap cannot be made.
         if (imgCount == 0) return;
 
-        if (Graph1.IsChecked.GetValueOrDefault()) images.Add(G1.GetImage(imageFileExt, imgCount));
-        if (Graph2.IsChecked.GetValueOrDefault()) images.Add(G2.GetImage(imageFileExt, imgCount));
-        if (Graph3.IsChecked.GetValueOrDefault()) images.Add(G3.GetImage(imageFileExt, imgCount));
-        if (Graph4.IsChecked.GetValueOrDefault()) images.Add(G4.GetImage(imageFileExt, imgCount));
+        if (Graph1.IsChecked.GetValueOrDefault()) images.Add(G1.GetImage(exportFilterType, imgCount));
+        if (Graph2.IsChecked.GetValueOrDefault()) images.Add(G2.GetImage(exportFilterType, imgCount));
+        if (Graph3.IsChecked.GetValueOrDefault()) images.Add(G3.GetImage(exportFilterType, imgCount));
+        if (Graph4.IsChecked.GetValueOrDefault()) images.Add(G4.GetImage(exportFilterType, imgCount));
 
         // determine final image sizes
         double width = 0;
         double height = 0;
         foreach (var image in images)
         {
-          var img = image;
-          if (img.Width > width) width = img.Width;
-          height += img.Height;
+          if (image.Width > width) width = image.Width;
+          height += image.Height;
         }
 
         // draw the images to a drawing visual
@@ -221,11 +220,10 @@ namespace LogFileViewer
         {
           foreach (var image in images)
           {
-            var img = image;
-            if (img != null)
+            if (image != null)
             {
-              drawingContext.DrawImage(img, new Rect(x, y, img.Width, img.Height));
-              y += img.Height;
+              drawingContext.DrawImage(image, new Rect(x, y, image.Width, image.Height));
+              y += image.Height;
             }
           }
         }        
@@ -629,8 +627,8 @@ namespace LogFileViewer
     private void Button_Click(object sender, RoutedEventArgs e)
     {
       Log.AddEntry("Main Window", "Edit of tool entries clicked");
-      var controller = new ToolEntryEditor(Tool);
-      controller.ShowDialog();
+      var editor = new ToolEntryEditor(Tool);
+      editor.ShowDialog();
     }
     #endregion
     private void SecurityButton_Click(object sender, RoutedEventArgs e)

@@ -18,7 +18,6 @@ using System.Windows.Data;
 
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
-using System.Threading;
 using System.IO;
 using System.Xml.Serialization;
 using DRADANIX.DebugLogging;
@@ -245,9 +244,8 @@ namespace LogFileViewer.Controls
                                 });
                                 var colNo = 0;
                                 DRADANIX.DebugLogging.Log.AddEntry("Process View", "Adding Parameters");
-                                foreach (var p in parameters)
+                                foreach (var parameter in parameters)
                                 {
-                                    var parameter = p;
                                     var col = new ExtGridViewDataColumn()
                                         {
                                             DataIndex = colNo,
@@ -273,10 +271,9 @@ namespace LogFileViewer.Controls
                                 // Only the header and parameter are refreshed, so the saved width
                                 // and order are kept.
                                 var colNo = 2;
-                                foreach (var p in parameters)
+                                foreach (var parameter in parameters)
                                 {
                                     ExtGridViewDataColumn col;
-                                    var parameter = p;
                                     if (MainGrid.Columns.Count <= colNo)
                                     {
                                         col = new ExtGridViewDataColumn()
@@ -444,7 +441,7 @@ namespace LogFileViewer.Controls
         {
             DRADANIX.DebugLogging.Log.AddEntry("Process View", "Column cell clicked");
             if (e.NewCell == null) return;
-            var col = e.NewCell.Column as GridViewDataColumn ?? e.NewCell.Column as GridViewDataColumn;
+            var col = e.NewCell.Column as GridViewDataColumn;
             Select(col);
         }
 
@@ -691,18 +688,18 @@ namespace LogFileViewer.Controls
                 // This picks the latest row whose time of day is at or before the target, and it
                 // stops at the first later row, so the rows are taken as in time order. If even
                 // the first row is later than the target, the first row stays selected. Because
-                // diff < t2 is strict, the first of several rows with equal times wins.
+                // rowTime < t2 is strict, the first of several rows with equal times wins.
                 var row = log[0];
-                var diff = row.Time.TimeOfDay;
+                var rowTime = row.Time.TimeOfDay;
 
                 var i = 0;
                 for (; i < log.Count; i++)
                 {
                     var t2 = log[i].Time.TimeOfDay;
-                    if (diff < t2 && t2 <= t)
+                    if (rowTime < t2 && t2 <= t)
                     {
                         row = log[i];
-                        diff = t2;
+                        rowTime = t2;
                     }
                     if (t2 > t) break;
                 }
@@ -762,9 +759,9 @@ namespace LogFileViewer.Controls
             // and 1. Only the low bit set means the left axis, and both bits set means the right
             // axis. For graph 3 the shift is 4, so displayedLHS is 16 and displayed is 48. A value
             // of 16 reads as left, and a value of 48 reads as right.
-            var graphScale = (graph-1)*2;
-            var displayedLHS = 1 << (graphScale);
-            var displayed = 3 << (graphScale);
+            var shift = (graph-1)*2;
+            var displayedLHS = 1 << (shift);
+            var displayed = 3 << (shift);
             var parameter = Log.Parameters.GetParameter(parameterName);
             if (parameter != null)
             {
