@@ -212,7 +212,7 @@ namespace LogFileViewer.Controls
 
         private void dataPanel_DataLoaded(object sender, EventArgs e)
         {
-            ThreadPool.QueueUserWorkItem((action) => ShowLatestEntryAsync());
+            ThreadPool.QueueUserWorkItem((state) => ShowLatestEntryAsync());
         }
 
         private void dataPanel_DataViewLoaded(object sender, EventArgs e)
@@ -222,7 +222,7 @@ namespace LogFileViewer.Controls
             if (_reloadRequired && IsVisible)
             {
                 _reloadRequired = false;
-                ThreadPool.QueueUserWorkItem((action) => ShowLatestEntryAsync());
+                ThreadPool.QueueUserWorkItem((state) => ShowLatestEntryAsync());
             }
         }
 
@@ -233,7 +233,7 @@ namespace LogFileViewer.Controls
             if (IsVisible && _reloadRequired)
             {
                 _reloadRequired = false;
-                ThreadPool.QueueUserWorkItem((action) => ShowLatestEntryAsync());
+                ThreadPool.QueueUserWorkItem((state) => ShowLatestEntryAsync());
             }
         }
 
